@@ -1,7 +1,6 @@
 namespace SMU_Auto_Cailbration
 {
     using System;
-    using MetroFramework.Forms;
     using System.Windows.Forms;
     using System.Collections.Generic;
     using System.Net.NetworkInformation;
