@@ -1,0 +1,56 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Threading;
+using System.Threading.Tasks;
+using Xunit;
+
+namespace SMU_Auto_Cailbration.Tests
+{
+    // The T/H meter over a socat pty pair: the reader opens A, the bench answers on B.
+    public class SensorTests : IDisposable
+    {
+        private readonly string dir = Path.Combine(Path.GetTempPath(), "thsensor-" + Guid.NewGuid().ToString("N"));
+        private readonly Process socat;
+        private readonly Bench.Wiring wiring = new Bench.Wiring();
+        private readonly Bench.Sensor bench;
+        private readonly THSensor sensor = new THSensor();
+
+        public SensorTests()
+        {
+            Directory.CreateDirectory(dir);
+            string a = Path.Combine(dir, "A"), b = Path.Combine(dir, "B");
+            socat = Process.Start(new ProcessStartInfo("socat", $"pty,raw,echo=0,link={a} pty,raw,echo=0,link={b}") { UseShellExecute = false });
+            for (int i = 0; i < 50 && !(File.Exists(a) && File.Exists(b)); i++) Thread.Sleep(100);
+            bench = new Bench.Sensor(wiring, b);
+            bench.Start();
+            sensor.Connect(a, 9600);
+        }
+
+        public void Dispose()
+        {
+            sensor.Disconnect();
+            bench.Dispose();
+            socat.Kill();
+            socat.WaitForExit();
+            Directory.Delete(dir, true);
+        }
+
+        [Fact]
+        public async Task ReadsTemperatureAndHumidity()
+        {
+            wiring.Temperature = -12.3;
+            var (ok, temp, hum) = await sensor.ReadAsync();
+            Assert.True(ok);
+            Assert.Equal(-12.3, temp, 6);
+            Assert.Equal(45.6, hum, 6);
+        }
+
+        [Fact]
+        public async Task BadCrcGivesNotOk()
+        {
+            bench.BadCrc = true;
+            Assert.False((await sensor.ReadAsync()).ok);
+        }
+    }
+}
