@@ -75,6 +75,9 @@ namespace SMU_Auto_Cailbration.Switching
         public void Disconnect(bool silent = false)
         {
             bool wasConnected = IsConnected;
+            // Unhooked first so the stopping receiver cannot call back into Disconnect and close a
+            // later connection.
+            if (_rx != null) _rx.Disconnected -= OnRxDisconnected;
             // The receiver is stopped before the socket is closed so its loop exits by the stop
             // flag rather than an I/O error.
             try { _rx?.Stop(); } catch { }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 
 namespace SMU_Auto_Cailbration.Switching
 {
@@ -88,6 +89,7 @@ namespace SMU_Auto_Cailbration.Switching
         AUX_N = 13, 
         FL_V = 14,
         FL_I = 15,
+        DMM_2450_COM = 16,
 
 
         // --- FH (CC Range) ---
@@ -209,5 +211,81 @@ namespace SMU_Auto_Cailbration.Switching
         StatusRegister = 0x8010,
         Save           = 0x8014,
         SaveInit       = 0x8015,
+    }
+
+    /// <summary>
+    /// 패킷/프레임 조립 규칙 (요청과 응답이 같은 규칙을 씁니다).
+    ///
+    /// InnerPacket : 0x02 | ADDR | CH | CMD_H | CMD_L | ERR | LEN | DATA[LEN] | CHK | 0x03
+    ///               LEN = DATA 바이트 수(0~255), CHK = ADDR~DATA 바이트의 XOR
+    /// Wrapper 프레임 : STX2[4] | Addr2 | Ch2 | Bypass | LEN_H | LEN_L | InnerPacket 영역 | CRC2 | ETX2[2]
+    ///               LEN = InnerPacket 영역 바이트 수, CRC2 = InnerPacket 영역 바이트의 XOR
+    /// </summary>
+    public static class Protocol
+    {
+        public const byte DefaultAddr = 0x00;
+        public const byte DefaultCh = 0x00;
+
+        public static readonly byte[] STX2 = { 0xAA, 0x55, 0x5A, 0xA5 };
+        public static readonly byte[] ETX2 = { 0xA5, 0x5A };
+
+        /// <summary>0x6F10 비트맵 길이: 스위치 1~128 (R15_LED = 126 까지)</summary>
+        private const int BitmapLen = 16;
+
+        public static byte[] BuildPacket(byte addr, byte ch, ushort cmd, byte[] data = null, byte err = 0)
+        {
+            data = data ?? Cmd.EmptyData;
+            var p = new byte[9 + data.Length];
+            p[0] = 0x02;
+            p[1] = addr;
+            p[2] = ch;
+            p[3] = (byte)(cmd >> 8);
+            p[4] = (byte)cmd;
+            p[5] = err;
+            p[6] = (byte)data.Length;
+            Array.Copy(data, 0, p, 7, data.Length);
+            p[7 + data.Length] = CalcFrameCrc2(p, 1, 6 + data.Length);
+            p[8 + data.Length] = 0x03;
+            return p;
+        }
+
+        public static byte[] BuildFrame(byte addr2, byte ch2, IList<byte[]> innerPackets, byte bypass)
+        {
+            var inner = new List<byte>();
+            foreach (var p in innerPackets) inner.AddRange(p);
+            var f = new List<byte>(STX2) { addr2, ch2, bypass, (byte)(inner.Count >> 8), (byte)inner.Count };
+            f.AddRange(inner);
+            f.Add(CalcFrameCrc2(inner.ToArray(), 0, inner.Count));
+            f.AddRange(ETX2);
+            return f.ToArray();
+        }
+
+        /// <summary>8비트 XOR 검사값 (InnerPacket 의 CHK 도 같은 계산)</summary>
+        public static byte CalcFrameCrc2(byte[] buf, int offset, int count)
+        {
+            byte x = 0;
+            for (int i = 0; i < count; i++) x ^= buf[offset + i];
+            return x;
+        }
+
+        /// <summary>스위치 번호(= SwitchFunc 값) n 을 비트 n-1 로, 바이트 안에서는 LSB 부터.</summary>
+        public static byte[] ChannelBitmap(IList<SwitchFunc> funcs)
+        {
+            var map = new byte[BitmapLen];
+            foreach (var f in funcs)
+            {
+                int bit = (int)f - 1;
+                map[bit >> 3] |= (byte)(1 << (bit & 7));
+            }
+            return map;
+        }
+
+        /// <summary>스위치 번호의 SwitchFunc 이름, 없으면 null</summary>
+        public static string NameByOrdinal(int ordinal)
+            => ordinal > 0 && ordinal < 256 && Enum.IsDefined(typeof(SwitchFunc), (byte)ordinal)
+                ? ((SwitchFunc)ordinal).ToString() : null;
+
+        public static string ToHex(byte[] data)
+            => data == null ? "" : BitConverter.ToString(data).Replace('-', ' ');
     }
 }

@@ -42,7 +42,7 @@ namespace SMU_Auto_Cailbration.Switching
         public void Stop(int joinMs = 1000)
         {
             _stop = true;
-            if (_thread != null)
+            if (_thread != null && _thread != Thread.CurrentThread) // 수신 스레드 자신은 Join 하지 않음
             {
                 // Join may time out; the thread reference is dropped anyway, and the background
                 // thread ends on its next loop check.
@@ -62,7 +62,8 @@ namespace SMU_Auto_Cailbration.Switching
                 {
                     // NetworkStream.Read 에 타임아웃을 거는 방식보다 DataAvailable 을 쓰면
                     // Stop() 호출에도 바로 반응합니다.
-                    if (!stream.DataAvailable)
+                    // 읽을 데이터 없이 읽기 가능(Poll)이면 원격이 닫은 것: 아래 Read 가 0 을 돌려줍니다.
+                    if (!stream.DataAvailable && !_client.Client.Poll(0, SelectMode.SelectRead))
                     {
                         // Polls every 20 ms; this bounds both Stop latency and added receive
                         // latency to about that interval.
