@@ -1,7 +1,6 @@
 namespace SMU_Auto_Cailbration
 {
     using System;
-    using MetroFramework.Forms;
     using System.Windows.Forms;
     using System.Collections.Generic;
     using System.Net.NetworkInformation;
@@ -70,13 +69,13 @@ namespace SMU_Auto_Cailbration
                     if (resName != null)
                         vm.Add(VmSettingRow(SwitchResistorRowLabel, resName));
                 }
-                if (IsSyralinMeasureItem(item))
+                if (IsMotivMeasureItem(item))
                     vm.Add(VmSettingRow("NPLC", GetItemNplc(item)));
                 // LIMIT items show one shared Delay row. All other items show a Delay n row for
                 // each point instead.
-                if (item.IsLimit) vm.Add(VmRow("Delay", cfg.StableDelay));
-                vm.Add(VmRow("Tolerance (%)", cfg.TolerancePercent));
-                vm.Add(VmRow($"Tolerance Offset ({unit})", cfg.ToleranceOffset));
+                if (item.IsLimit) vm.Add(VmRow("Delay", cfg.StableDelay, false));
+                vm.Add(VmRow("Tolerance (%)", cfg.TolerancePercent, false));
+                vm.Add(VmRow($"Tolerance Offset ({unit})", cfg.ToleranceOffset, false));
                 // The custom endpoints are shown as their resolved numbers in G6 form, e.g.
                 // 0.000123456789 shows as 0.000123457. Editing either one rebuilds the points in
                 // ApplyTestEdit.
@@ -84,14 +83,14 @@ namespace SMU_Auto_Cailbration
                 {
                     // 커스텀 테스트 양끝값 표시
                     ResolveCustomEndpoints(cfg, range, out double _cs, out double _ce);
-                    var vmCs = VmRow($"Test Start ({unit})", _cs.ToString("G6"));
+                    var vmCs = VmRow($"Test Start ({unit})", _cs.ToString("G6"), false);
                     vmCs.Back1 = Color.FromArgb(255, 250, 225);
                     vm.Add(vmCs);
-                    var vmCe = VmRow($"Test End ({unit})", _ce.ToString("G6"));
+                    var vmCe = VmRow($"Test End ({unit})", _ce.ToString("G6"), false);
                     vmCe.Back1 = Color.FromArgb(255, 250, 225);
                     vm.Add(vmCe);
                 }
-                vm.Add(VmRow("Test Point Count", cfg.PointCount.ToString()));
+                vm.Add(VmRow("Test Point Count", cfg.PointCount.ToString(), false));
 
                 bool readsSmuForTest = item.ReadsSmu;
                 string tFunc = item.UsesVoltageRange ? "Voltage" : "Current";
@@ -101,9 +100,9 @@ namespace SMU_Auto_Cailbration
                 for (int i = 0; i < cfg.Points.Count; i++)
                 {
                     int n = i + 1;
-                    vm.Add(VmRow(TestSourceRowLabel(item, n, tFunc, unit), cfg.Points[i]));
+                    vm.Add(VmRow(TestSourceRowLabel(item, n, tFunc, unit), cfg.Points[i], false));
                     if (!item.IsLimit)
-                        vm.Add(VmRow($"Delay {n}", i < cfg.PointDelays.Count ? cfg.PointDelays[i] : cfg.StableDelay));
+                        vm.Add(VmRow($"Delay {n}", i < cfg.PointDelays.Count ? cfg.PointDelays[i] : cfg.StableDelay, false));
                     if (readsSmuForTest)
                         vm.Add(VmRow(TestMeasureRowLabel(item, n, tFunc, unit), "", true));
                     vm.Add(VmRow(TestRealRowLabel(item, n, unit), "", true));
@@ -122,10 +121,10 @@ namespace SMU_Auto_Cailbration
                     {
                         var r = cfg.Results[i];
                         int n = i + 1;
-                        // For AUX items the Reference and Syralin values swap rows, so the
-                        // measure row shows Reference and the real row shows Syralin.
-                        SetVm(TestMeasureRowLabel(item, n, tFunc, unit), item.AuxType != null ? r.Reference : r.Syralin);
-                        SetVm(TestRealRowLabel(item, n, unit), item.AuxType != null ? r.Syralin : r.Reference);
+                        // For AUX items the Reference and Motiv values swap rows, so the
+                        // measure row shows Reference and the real row shows Motiv.
+                        SetVm(TestMeasureRowLabel(item, n, tFunc, unit), item.AuxType != null ? r.Reference : r.Motiv);
+                        SetVm(TestRealRowLabel(item, n, unit), item.AuxType != null ? r.Motiv : r.Reference);
                         SetVm($"Allowed {n} ({unit})", r.Allowed);
                         SetVm($"Error {n} ({unit})", FormatTestErrorPct(r, item));
                         // Only the error row is coloured: green for pass and red for fail, on both
@@ -254,7 +253,7 @@ namespace SMU_Auto_Cailbration
                     if (resName != null)
                         rows.Add(BuildTestSettingRow(dgv, SwitchResistorRowLabel, resName, ++counter));
                 }
-                if (IsSyralinMeasureItem(item))
+                if (IsMotivMeasureItem(item))
                     rows.Add(BuildTestSettingRow(dgv, "NPLC", GetItemNplc(item), ++counter));
                 if (item.IsLimit)
                     rows.Add(BuildTestRow(dgv, "Delay", cfg.StableDelay, false, ++counter));
@@ -302,11 +301,11 @@ namespace SMU_Auto_Cailbration
                     {
                         var r = cfg.Results[i];
                         int n = i + 1;
-                        // AUX 항목은 측정/실측 행에 표시되는 Syralin/Reference 값이 서로 바뀐다.
+                        // AUX 항목은 측정/실측 행에 표시되는 Motiv/Reference 값이 서로 바뀐다.
                         SetTestCellByLabel(dgv, TestMeasureRowLabel(item, n, func, unit),
-                            item.AuxType != null ? r.Reference : r.Syralin);
+                            item.AuxType != null ? r.Reference : r.Motiv);
                         SetTestCellByLabel(dgv, TestRealRowLabel(item, n, unit),
-                            item.AuxType != null ? r.Syralin : r.Reference);
+                            item.AuxType != null ? r.Motiv : r.Reference);
                         SetTestCellByLabel(dgv, $"Allowed {n} ({unit})", r.Allowed);
                         SetTestCellByLabel(dgv, $"Error {n} ({unit})", FormatTestErrorPct(r, item));
                         SetTestRowColor(dgv, $"Error {n} ({unit})", r.Pass ? Color.FromArgb(200, 255, 200) : Color.FromArgb(255, 200, 200));

@@ -8,7 +8,6 @@ using System.Threading;
 using MaterialSkin.Controls;
 using MaterialSkin;
 using System.ComponentModel;
-using SMU_Auto_Cailbration.Configuration;
 using SMU_Auto_Cailbration.Switching;
 using System.Threading.Tasks;
 using System.Net.Sockets;

@@ -1,6 +1,5 @@
 using KST2450_Communication;
 using MaterialSkin.Controls;
-using MetroFramework.Forms;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
@@ -14,7 +13,6 @@ using System.Runtime.CompilerServices;
 using System.Security.Cryptography;
 using System.Threading.Tasks;
 using System.Windows.Forms;
-using TestResultDisplayProject;
 using static SMU_Auto_Cailbration.Measurement;
 using static System.Net.Mime.MediaTypeNames;
 using static SMU_Auto_Cailbration.ConfigDialog;
@@ -25,7 +23,6 @@ using Control = System.Windows.Forms.Control;
 using LinkLabel = System.Windows.Forms.LinkLabel;
 using Orientation = System.Windows.Forms.Orientation;
 using TextBox = System.Windows.Forms.TextBox;
-using ToolTip = TestResultDisplayProject.ToolTip;
 using Timer = System.Windows.Forms.Timer;
 
 

@@ -1,14 +1,10 @@
 using MaterialSkin;
-using MaterialSkin.Animations;
 using MaterialSkin.Controls;
-using MetroFramework;
-using MetroFramework.Forms;
 using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Threading.Tasks;
-using MetroFramework.Controls;
 using System.Windows.Forms;
 using System.Net.Sockets;
 using System.Windows.Forms.VisualStyles;

@@ -1,4 +1,3 @@
-using MetroFramework;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
