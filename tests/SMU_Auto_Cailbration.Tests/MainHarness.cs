@@ -59,19 +59,29 @@ namespace SMU_Auto_Cailbration.Tests
             Settings.SensorPortName = app;
 
             var ready = new ManualResetEventSlim();
+            Exception failed = null;
             ui = new Thread(() =>
             {
-                Form = new Main();
-                var answerer = new System.Windows.Forms.Timer { Interval = 50 };
-                answerer.Tick += (s, e) => AnswerMessageBoxes();
-                answerer.Start();
-                Form.Load += (s, e) => Form.BeginInvoke(new Action(ready.Set));
-                Application.Run(Form);
-                answerer.Dispose();
+                try
+                {
+                    Form = new Main();
+                    var answerer = new System.Windows.Forms.Timer { Interval = 50 };
+                    answerer.Tick += (s, e) => AnswerMessageBoxes();
+                    answerer.Start();
+                    Form.Load += (s, e) => Form.BeginInvoke(new Action(ready.Set));
+                    Application.Run(Form);
+                    answerer.Dispose();
+                }
+                catch (Exception ex)
+                {
+                    failed = ex;
+                    ready.Set();
+                }
             });
             ui.SetApartmentState(ApartmentState.STA);
             ui.Start();
             Assert.True(ready.Wait(30000), "the window did not open");
+            Assert.Null(failed);
         }
 
         private void AnswerMessageBoxes()
@@ -125,8 +135,14 @@ namespace SMU_Auto_Cailbration.Tests
         public void ConnectAll()
         {
             Click("ConnectionButton");
-            WaitFor(() => Field<Dictionary<Panel, bool>>("_panelConnected").Values.All(v => v) && Field<bool>("isSensorConnected"),
-                30, "all devices connected");
+            Func<string> down = () => string.Join(", ", Field<Dictionary<Panel, bool>>("_panelConnected").Where(p => !p.Value).Select(p => p.Key.Name)
+                .Concat(Field<bool>("isSensorConnected") ? new string[0] : new[] { "sensor" }));
+            var sw = Stopwatch.StartNew();
+            while (Ui(down) != "")
+            {
+                Assert.True(sw.Elapsed.TotalSeconds < 30, "not connected: " + Ui(down));
+                Thread.Sleep(100);
+            }
         }
 
         public void Dispose()
