@@ -64,6 +64,7 @@ namespace SMU_Auto_Cailbration.Tests
             {
                 try
                 {
+                    OwnSyncContext();
                     Form = new Main();
                     var answerer = new System.Windows.Forms.Timer { Interval = 50 };
                     answerer.Tick += (s, e) => AnswerMessageBoxes();
@@ -159,6 +160,18 @@ namespace SMU_Auto_Cailbration.Tests
             Board.Dispose();
             Motiv.Dispose();
             Meters.Dispose();
+        }
+
+        // Mono keeps one WindowsFormsSynchronizationContext control per process, made on the first window thread; a
+        // later window thread's awaits would resume on that ended thread, i.e. never. Give this thread its own.
+        private static void OwnSyncContext()
+        {
+            var control = typeof(WindowsFormsSynchronizationContext).GetField("invoke_control", BindingFlags.NonPublic | BindingFlags.Static);
+            if (control == null) return;
+            System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(WindowsFormsSynchronizationContext).TypeHandle);
+            var c = new Control();
+            c.CreateControl();
+            control.SetValue(null, c);
         }
     }
 }
