@@ -144,5 +144,33 @@ namespace SMU_Auto_Cailbration.Tests
             Motiv.Dispose();
             Meters.Dispose();
         }
+
+        /// <summary>Every control under c.</summary>
+        public static IEnumerable<Control> Descendants(Control c) => All(c);
+
+        /// <summary>Waits for an open window (a modal dialog, say) with this caption.</summary>
+        public Form OpenDialog(string text)
+        {
+            Form found = null;
+            WaitFor(() => (found = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Text == text)) != null, 10, text);
+            return found;
+        }
+
+        /// <summary>
+        /// Mono's WindowsFormsSynchronizationContext posts every await continuation to one static control made on the
+        /// first UI thread of the process; once that thread has ended, a later window's async handlers never resume.
+        /// This points it at this window's UI thread.
+        /// </summary>
+        public MainHarness ResumeAwaitsHere()
+        {
+            Ui(() =>
+            {
+                var control = new Control();
+                control.CreateControl();
+                typeof(WindowsFormsSynchronizationContext).GetField("invoke_control", BindingFlags.NonPublic | BindingFlags.Static)
+                    .SetValue(null, control);
+            });
+            return this;
+        }
     }
 }

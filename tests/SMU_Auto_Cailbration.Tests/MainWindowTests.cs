@@ -24,7 +24,7 @@ namespace SMU_Auto_Cailbration.Tests
         [Fact]
         public void ConnectFillsIdentityAndASecondClickDisconnects()
         {
-            using (var h = new MainHarness())
+            using (var h = new MainHarness().ResumeAwaitsHere())
             {
                 h.ConnectAll();
                 h.WaitFor(() => h.Control<TextBox>("USBIDSerialTextBox").Text != "", 10, "identity");
