@@ -89,7 +89,7 @@ namespace SMU_Auto_Cailbration.Tests
         {
             foreach (Form box in Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "MessageBoxForm").ToList())
             {
-                var buttons = All(box).OfType<Button>().ToList();
+                var buttons = Descendants(box).OfType<Button>().ToList();
                 var button = buttons.FirstOrDefault(b => b.DialogResult == Answer) ?? buttons.FirstOrDefault();
                 lock (Messages) Messages.Add(box.Controls.Count > 0 ? GetText(box) : box.Text);
                 if (button != null) button.PerformClick(); else box.Close();
@@ -99,7 +99,8 @@ namespace SMU_Auto_Cailbration.Tests
         private static string GetText(Form box) =>
             (string)box.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance)?.GetValue(box) ?? box.Text;
 
-        private static IEnumerable<Control> All(Control c) => c.Controls.Cast<Control>().SelectMany(x => new[] { x }.Concat(All(x)));
+        /// <summary>Every control under c.</summary>
+        public static IEnumerable<Control> Descendants(Control c) => c.Controls.Cast<Control>().SelectMany(x => new[] { x }.Concat(Descendants(x)));
 
         /// <summary>Runs on the UI thread and returns what it gives.</summary>
         public T Ui<T>(Func<T> f) => (T)Form.Invoke(f);
@@ -107,7 +108,7 @@ namespace SMU_Auto_Cailbration.Tests
         public void Ui(Action a) => Form.Invoke(a);
 
         /// <summary>A control of the window by its name.</summary>
-        public T Control<T>(string name) where T : Control => Ui(() => (T)All(Form).First(c => c.Name == name));
+        public T Control<T>(string name) where T : Control => Ui(() => (T)Descendants(Form).First(c => c.Name == name));
 
         /// <summary>A private field of Main.</summary>
         public T Field<T>(string name) =>
@@ -119,7 +120,7 @@ namespace SMU_Auto_Cailbration.Tests
 
         /// <summary>Clicks a control as the mouse does (buttons that take no focus ignore PerformClick).</summary>
         public void Click(string name) => Ui(() => typeof(Control).GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance)
-            .Invoke(All(Form).First(c => c.Name == name), new object[] { EventArgs.Empty }));
+            .Invoke(Descendants(Form).First(c => c.Name == name), new object[] { EventArgs.Empty }));
 
         /// <summary>Waits until the condition, read on the UI thread, holds.</summary>
         public void WaitFor(Func<bool> condition, int seconds = 60, string what = null)
@@ -160,6 +161,14 @@ namespace SMU_Auto_Cailbration.Tests
             Board.Dispose();
             Motiv.Dispose();
             Meters.Dispose();
+        }
+
+        /// <summary>Waits for an open window (a modal dialog, say) with this caption.</summary>
+        public Form OpenDialog(string text)
+        {
+            Form found = null;
+            WaitFor(() => (found = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Text == text)) != null, 10, text);
+            return found;
         }
 
         // Mono keeps one WindowsFormsSynchronizationContext control per process, made on the first window thread; a
