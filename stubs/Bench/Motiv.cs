@@ -40,7 +40,8 @@ namespace Bench
 
         private bool output, sourceVoltage = true, fourProbe, pdVoltage = true;
         private int voltageRange = 4, currentRange = 11, pdRange = 1;
-        private double dac0, dac2, dac3, currentLimit, voltageLimit;
+        // dac2..dac3 = the window (low, high) on the quantity not sourced; open until set.
+        private double dac0, dac2 = double.NegativeInfinity, dac3 = double.PositiveInfinity;
         private readonly Dictionary<string, double> nplc = new Dictionary<string, double> { { "VOLT", 1 }, { "CURR", 1 }, { "PD", 1 } };
         private string fwver = "MOTiV SMU FW 1.00 0";   // 5th token = model code (0 = M525)
         private string serial = "MT0001", calDate = "250101", mac = "00:11:22:33:44:55", usbId = "1234 0001";
@@ -154,8 +155,8 @@ namespace Bench
                         case ":VOLT:RANG?": Args(0); return voltageRange.ToString();
                         case ":CURR:RANG": currentRange = Index(One(), 16, CurrentScale.Length); break;
                         case ":CURR:RANG?": Args(0); return currentRange.ToString("X");
-                        case ":SOUR:VOLT:ILIM": currentLimit = Number(One()); break;
-                        case ":SOUR:CURR:VLIM": voltageLimit = Number(One()); break;
+                        case ":SOUR:VOLT:ILIM":
+                        case ":SOUR:CURR:VLIM": dac3 = Number(One()); dac2 = -dac3; break;   // compliance = a window ±limit
                         case ":SENS:PD:FUNC": pdVoltage = VoltCurr(One()); break;
                         case ":SENS:PD:RANG": pdRange = Index(One(), 10, 3); break;
                         case ":MEAS:VOLT?":
@@ -188,12 +189,18 @@ namespace Bench
         }
 
         // True output = dac0 × source gain + source offset × full scale of the sourced range; 0 while off.
+        // The bench load maps the sourced range's full scale onto the other range's. When that other quantity would leave
+        // the dac2..dac3 window it is held at the edge (with the same source error), and the held level is the output.
         private void UpdateOutput()
         {
-            double fullScale = sourceVoltage ? VoltageScale[voltageRange - 1] : CurrentScale[currentRange - 1];
+            double vScale = VoltageScale[voltageRange - 1], iScale = CurrentScale[currentRange - 1];
+            double level = dac0 * Wiring.MotivSourceGain + Wiring.MotivSourceOffset * (sourceVoltage ? vScale : iScale);
+            double other = sourceVoltage ? level * iScale / vScale : level * vScale / iScale;
+            double held = Math.Min(Math.Max(other, dac2), dac3);
+            if (held != other) level = held * Wiring.MotivSourceGain + Wiring.MotivSourceOffset * (sourceVoltage ? iScale : vScale);
             lock (wiring.Sync)
             {
-                wiring.Output = output ? dac0 * Wiring.MotivSourceGain + Wiring.MotivSourceOffset * fullScale : 0;
+                wiring.Output = output ? level : 0;
             }
         }
 

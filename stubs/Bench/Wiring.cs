@@ -22,7 +22,8 @@ namespace Bench
         public const double MotivMeasureGain = 0.9990;
         public const double MotivMeasureOffset = -0.0003;
 
-        /// <summary>True level the MOTiV drives into the load (V in CV, A in CC); 0 while its output is off.</summary>
+        /// <summary>True level the MOTiV drives into the load (V in CV, A in CC; the other quantity while its limit window
+        /// holds that); 0 while its output is off.</summary>
         public double Output;
 
         /// <summary>Level the 2450 sources (what the MOTiV's PD input sees); 0 while its output is off.</summary>

@@ -62,6 +62,7 @@ namespace SMU_Auto_Cailbration.Tests
             ui = new Thread(() =>
             {
                 Form = new Main();
+                FollowThisThread();
                 var answerer = new System.Windows.Forms.Timer { Interval = 50 };
                 answerer.Tick += (s, e) => AnswerMessageBoxes();
                 answerer.Start();
@@ -143,6 +144,15 @@ namespace SMU_Auto_Cailbration.Tests
             Board.Dispose();
             Motiv.Dispose();
             Meters.Dispose();
+        }
+
+        // Mono's WindowsFormsSynchronizationContext posts every await continuation to one control made on the first UI
+        // thread of the process, so once that window's thread has ended nothing resumes: each window's thread takes it over.
+        private static void FollowThisThread()
+        {
+            var post = new Control();
+            post.CreateControl();
+            typeof(WindowsFormsSynchronizationContext).GetField("invoke_control", BindingFlags.NonPublic | BindingFlags.Static)?.SetValue(null, post);
         }
     }
 }

@@ -1,0 +1,133 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using SMU_Auto_Cailbration.Switching;
+using Xunit;
+using W = Bench.Wiring;
+
+namespace SMU_Auto_Cailbration.Tests
+{
+    // Job 12: Run calibration on checked Calibration leaves, against the stand-in bench.
+    public class CalibrationRunTests
+    {
+        // What the bench's fixed errors make of a two-point calibration (fullScale: the range the error's offset scales with).
+        // Sourced items fit target = ratio·DMM + offset; measure items fit DMM = ratio·MOTiV + offset.
+        private static (double ratio, double offset) Source(double fullScale) =>
+            (1 / (W.MotivSourceGain * W.MeterGain),
+             -(W.MotivSourceOffset * fullScale * W.MeterGain + W.MeterOffset) / (W.MotivSourceGain * W.MeterGain));
+
+        private static (double ratio, double offset) Measure(double fullScale) =>
+            (W.MeterGain / W.MotivMeasureGain, W.MeterOffset - W.MeterGain * W.MotivMeasureOffset * fullScale / W.MotivMeasureGain);
+
+        private static void Near((double ratio, double offset) expected, double ratio, double offset, string what)
+        {
+            Assert.True(Math.Abs(ratio - expected.ratio) <= 1e-9, $"{what} ratio {ratio:R} vs {expected.ratio:R}");
+            Assert.True(Math.Abs(offset - expected.offset) <= 1e-6 * Math.Abs(expected.offset), $"{what} offset {offset:R} vs {expected.offset:R}");
+        }
+
+        // "<slope> <offset>" the stand-in holds for a coefficient word and range index.
+        private static void Held(MainHarness h, string key, (double ratio, double offset) expected)
+        {
+            Assert.True(h.Motiv.Saved.TryGetValue(key, out string line), key + " not saved");
+            double[] v = line.Split(' ').Select(x => double.Parse(x, CultureInfo.InvariantCulture)).ToArray();
+            Near(expected, v[0], v[1], key);
+        }
+
+        private static void Shorten(object config)
+        {
+            foreach (PropertyInfo p in config.GetType().GetProperties().Where(p => p.PropertyType == typeof(string)))
+            {
+                if (p.Name.EndsWith("Delay") || p.Name.EndsWith("Delay2")) p.SetValue(config, "10");
+                else if (p.Name.EndsWith("AverageCount")) p.SetValue(config, "1");
+            }
+        }
+
+        private static void AddToTree(MainHarness h, string group, string category, string range)
+        {
+            h.Ui(() =>
+            {
+                h.Control<CheckBox>("EditCheckBox").Checked = true;
+                h.Control<ComboBox>("comboBox1").SelectedItem = group;
+                h.Control<ComboBox>("comboBox2").SelectedItem = category;
+                h.Control<ComboBox>("comboBox3").SelectedItem = range;
+            });
+            h.Click("TreeViewAdd");
+        }
+
+        private static IEnumerable<TreeNode> Nodes(TreeNodeCollection nodes) =>
+            nodes.Cast<TreeNode>().SelectMany(n => new[] { n }.Concat(Nodes(n.Nodes)));
+
+        [Fact]
+        public void CalibrationRunWritesTheCoefficientsTheBenchErrorsPredict()
+        {
+            AppSettings s = ConfigManager.Instance.Settings;
+            foreach (string range in new[] { "2V", "2nA" }) Shorten(s.CalSettings[range]);
+            Shorten(s.AuxSettings["1V"]);
+            s.CalSettings["2V"].CC_High_Limit_2Porbe_LimitStep = "0.1";   // full scale of its 100mA range: the voltage runs into the limit
+            s.CalResults.Clear();
+            s.InitSelections.Clear();
+
+            using (var h = new MainHarness())
+            {
+                h.ConnectAll();
+                AddToTree(h, "Source", "CV 2p", "2V");
+                AddToTree(h, "Measure", "CC", "2nA");
+                AddToTree(h, "Measure", "Aux Voltage", "1V");
+                AddToTree(h, "Limit", "CC High Limit", "2V");
+                var tree = h.Control<ModernTreeView>("treeView1");
+                h.Ui(() =>
+                {
+                    foreach (TreeNode test in Nodes(tree.Nodes).Where(n => n.Text == "Test").ToList()) test.Checked = false;
+                    h.Control<CheckBox>("WriteCalCheckBox").Checked = true;
+                    h.Control<CheckBox>("EEPROMCheckBox").Checked = true;
+                });
+
+                h.Click("StartButton");
+                h.WaitFor(() => !h.Field<bool>("_calRunning"), 120, "the run to end");
+
+                Dictionary<string, CalResult> r = s.CalResults;
+                Near(Source(2), r["CV_Source_2P|2V||"].Ratio, r["CV_Source_2P|2V||"].Offset, "CV source 2V");
+                Near(Measure(2e-9), r["CC_Measure|2nA||"].Ratio, r["CC_Measure|2nA||"].Offset, "CC measure 2nA");
+                Near(Measure(2e-9), r["CC_Measure|2nA||"].MinusRatio, r["CC_Measure|2nA||"].MinusOffset, "CC measure 2nA minus");
+                Near(Measure(1), r["CV_Measure_2P|1V|VAux|"].Ratio, r["CV_Measure_2P|1V|VAux|"].Offset, "PD voltage 1V");
+                Near(Source(2), r["CC_High_Limit_2P|2V||False"].Ratio, r["CC_High_Limit_2P|2V||False"].Offset, "CC high limit 2V");
+
+                Held(h, "calcvamp2 2", Source(2));
+                Held(h, "caliin 2", Measure(2e-9));
+                Held(h, "calimin 2", Measure(2e-9));
+                Held(h, "calipin 2", Measure(2e-9));
+                Held(h, "calpdvin 3", Measure(1));
+                Held(h, "calccllim 2", Source(2));
+
+                // The relays of the last item are closed on the board (each move is read back by the program).
+                Assert.Equal(Protocol.ChannelBitmap((SwitchFunc[])h.Call("BuildSwitchPlan", "Limit", "CC High Limit", "2V")), h.Board.Bitmap);
+                Assert.All(h.Ui(() => Nodes(tree.Nodes).Where(n => n.Text == "Calibration").Select(tree.GetNodeStatus).ToList()),
+                    st => Assert.Equal(ModernTreeView.NodeRunStatus.Done, st));
+                var grid = h.Control<DataGridView>("dataGridView2");
+                Assert.Equal(r["CC_High_Limit_2P|2V||False"].Ratio.ToString("F18"),
+                    h.Ui(() => grid.Rows.Cast<DataGridViewRow>().First(row => (string)row.Cells[0].Value == "Ratio").Cells[1].Value as string));
+            }
+        }
+
+        [Fact]
+        public void TwoPointFitFollowsTheItemKindAndAZeroDenominatorIsAnError()
+        {
+            using (var h = new MainHarness())
+            {
+                // A source item maps the DMM back onto its targets; a measure item maps the MOTiV reading onto the DMM.
+                var source = new CalibrationItem { Category = CalCategory.CV_Source_2P, RangeName = "2V", TargetDac1 = "1", TargetDac2 = "-1", Dmm1 = 1.01, Dmm2 = -0.99 };
+                var measure = new CalibrationItem { Category = CalCategory.CV_Measure_2P, RangeName = "2V", Dmm1 = 2.02, Dmm2 = -1.98, Smu1 = 1, Smu2 = -1 };
+                var flatDmm = new CalibrationItem { Category = CalCategory.CV_Source_2P, RangeName = "2V", TargetDac1 = "1", TargetDac2 = "-1", Dmm1 = 1, Dmm2 = 1, Ratio = 7, Offset = 8 };
+                var flatSmu = new CalibrationItem { Category = CalCategory.CC_Measure, RangeName = "1mA", Dmm1 = 1, Dmm2 = 2, Smu1 = 0.5, Smu2 = 0.5, Ratio = 7, Offset = 8 };
+                foreach (var item in new[] { source, measure, flatDmm, flatSmu }) h.Call("ComputeAndStoreToItem", item);
+
+                Assert.Equal(("Done", 1.0, -0.01), (source.Status, Math.Round(source.Ratio, 12), Math.Round(source.Offset, 12)));
+                Assert.Equal(("Done", 2.0, 0.02), (measure.Status, Math.Round(measure.Ratio, 12), Math.Round(measure.Offset, 12)));
+                Assert.All(new[] { flatDmm, flatSmu }, item => Assert.Equal(("Error", 7.0, 8.0), (item.Status, item.Ratio, item.Offset)));
+            }
+        }
+    }
+}
