@@ -260,6 +260,9 @@ namespace SMU_Auto_Cailbration
             }
             StopSensorPolling();
             sensor.Disconnect();
+            // 폼이 사라진 뒤 수신 스레드가 상태 이벤트(Invoke)를 올리지 않도록 링크도 여기서 닫는다
+            tcp.DisconnectTcp();
+            switchSession.Disconnect(false);
             // Saving here keeps settings even when the settings dialog was never confirmed with
             // OK.
             ConfigManager.Instance.Save();   // [OK] 버튼 없이 종료해도 설정 보존
