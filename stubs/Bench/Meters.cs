@@ -2,11 +2,6 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
-using System.IO;
-using System.Net;
-using System.Net.Sockets;
-using System.Text;
-using System.Threading;
 
 namespace Bench
 {
@@ -15,13 +10,11 @@ namespace Bench
     /// by one line "OK", "D &lt;text&gt;", "NODATA" or "NODEV" (see stubs/VisaNS). A message may hold several commands
     /// split by ';'; the answers of its queries wait, joined by ';', for the next read (a new message drops them).
     /// </summary>
-    public sealed class Meters : IDisposable
+    public sealed class Meters : LineServer
     {
         private static readonly CultureInfo Inv = CultureInfo.InvariantCulture;
 
         private readonly Wiring _wiring;
-        private readonly TcpListener _listener;
-        private readonly List<TcpClient> _clients = new List<TcpClient>();
         private readonly Dictionary<int, Func<string, string>> _meters = new Dictionary<int, Func<string, string>>();
         private readonly Dictionary<int, string> _output = new Dictionary<int, string>();
 
@@ -30,59 +23,20 @@ namespace Bench
         private double _smuLevel;
         private bool _smuOn;
 
-        public int Port { get; private set; }
-
-        public Meters(Wiring wiring, int port, int dmmAddress, int ammeterAddress, int smuAddress)
+        public Meters(Wiring wiring, int port, int dmmAddress, int ammeterAddress, int smuAddress) : base(port)
         {
             _wiring = wiring;
-            Port = port;
-            _listener = new TcpListener(IPAddress.Loopback, port);
             _meters[dmmAddress] = Dmm3458A;
             _meters[ammeterAddress] = Ammeter6517B;
             _meters[smuAddress] = Smu2450;
         }
 
-        public void Start()
+        protected override string Answer(string line)
         {
-            _listener.Start();
-            Port = ((IPEndPoint)_listener.LocalEndpoint).Port;
-            new Thread(AcceptLoop) { IsBackground = true }.Start();
+            lock (_wiring.Sync) return AnswerLocked(line);
         }
 
-        private void AcceptLoop()
-        {
-            try
-            {
-                while (true)
-                {
-                    TcpClient client = _listener.AcceptTcpClient();
-                    lock (_clients) _clients.Add(client);
-                    new Thread(() => Serve(client)) { IsBackground = true }.Start();
-                }
-            }
-            catch (Exception) { }   // Dispose로 리스너가 닫힘
-        }
-
-        private void Serve(TcpClient client)
-        {
-            try
-            {
-                using (client)
-                {
-                    var reader = new StreamReader(client.GetStream(), Encoding.ASCII);
-                    var writer = new StreamWriter(client.GetStream(), Encoding.ASCII) { NewLine = "\n", AutoFlush = true };
-                    string line;
-                    while ((line = reader.ReadLine()) != null)
-                    {
-                        lock (_wiring.Sync) writer.WriteLine(Answer(line));
-                    }
-                }
-            }
-            catch (Exception) { }   // 연결 끊김
-            lock (_clients) _clients.Remove(client);
-        }
-
-        private string Answer(string line)
+        private string AnswerLocked(string line)
         {
             string[] p = line.Split(new[] { ' ' }, 3);
             if (!int.TryParse(p[0], out int address) || !_meters.TryGetValue(address, out var meter)) return "NODEV";
@@ -162,15 +116,6 @@ namespace Bench
             }
             _wiring.SmuLevel = _smuOn ? _smuLevel : 0;
             return null;
-        }
-
-        public void Dispose()
-        {
-            _listener.Stop();
-            lock (_clients)
-            {
-                foreach (TcpClient client in _clients) client.Close();
-            }
         }
     }
 }

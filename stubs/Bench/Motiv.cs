@@ -3,12 +3,7 @@ using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Globalization;
-using System.IO;
-using System.Net;
-using System.Net.Sockets;
-using System.Text;
 using System.Text.RegularExpressions;
-using System.Threading;
 
 namespace Bench
 {
@@ -18,7 +13,7 @@ namespace Bench
     /// (the state is then left as it was). Its output drives <see cref="Wiring.Output"/> with the
     /// MOTiV's own source error; its readings carry its own measure error.
     /// </summary>
-    public sealed class Motiv : IDisposable
+    public sealed class Motiv : LineServer
     {
         private static readonly CultureInfo Inv = CultureInfo.InvariantCulture;
 
@@ -34,8 +29,6 @@ namespace Bench
         private static readonly Regex NplcWord = new Regex(@"^:SENS:(VOLT|VOLTAGE|CURR|CURRENT|PD):NPLC(\?)?$");
 
         private readonly Wiring wiring;
-        private readonly TcpListener listener;
-        private readonly List<TcpClient> clients = new List<TcpClient>();
         private readonly object sync = new object();
 
         private bool output, sourceVoltage = true, fourProbe, pdVoltage = true;
@@ -52,62 +45,12 @@ namespace Bench
         /// <summary>What the last "save" wrote to EEPROM (a copy of <see cref="Coefficients"/>).</summary>
         public IDictionary<string, string> Saved { get; private set; } = new Dictionary<string, string>();
 
-        public int Port { get; private set; }
-
-        public Motiv(Wiring wiring, int port)
+        public Motiv(Wiring wiring, int port) : base(port)
         {
             this.wiring = wiring;
-            listener = new TcpListener(IPAddress.Loopback, port);
         }
 
-        public void Start()
-        {
-            listener.Start();
-            Port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            new Thread(AcceptLoop) { IsBackground = true, Name = "Motiv accept" }.Start();
-        }
-
-        public void Dispose()
-        {
-            listener.Stop();
-            lock (clients)
-            {
-                foreach (TcpClient c in clients) c.Close();
-            }
-        }
-
-        private void AcceptLoop()
-        {
-            try
-            {
-                while (true)
-                {
-                    TcpClient c = listener.AcceptTcpClient();
-                    lock (clients) clients.Add(c);
-                    new Thread(() => Serve(c)) { IsBackground = true, Name = "Motiv client" }.Start();
-                }
-            }
-            catch (SocketException) { }        // listener stopped
-            catch (ObjectDisposedException) { }
-        }
-
-        private void Serve(TcpClient c)
-        {
-            try
-            {
-                var reader = new StreamReader(c.GetStream(), Encoding.ASCII);
-                var writer = new StreamWriter(c.GetStream(), Encoding.ASCII) { NewLine = "\n", AutoFlush = true };
-                string line;
-                while ((line = reader.ReadLine()) != null)
-                    writer.WriteLine(Handle(line));
-            }
-            catch (IOException) { }
-            catch (ObjectDisposedException) { }
-            c.Close();
-            lock (clients) clients.Remove(c);
-        }
-
-        private string Handle(string line)
+        protected override string Answer(string line)
         {
             string[] t = line.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
             void Args(int count)
