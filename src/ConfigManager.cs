@@ -20,7 +20,7 @@ namespace SMU_Auto_Cailbration
 
         public AppSettings Settings { get; }
 
-        public ConfigManager(string path)
+        private ConfigManager(string path)
         {
             this.path = path;
             Settings = new AppSettings();

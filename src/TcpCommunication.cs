@@ -23,11 +23,6 @@ namespace KST2450_Communication
         public event Action<bool, string> ConnectionStatusChanged;
         public event Action<byte[]> DataReceived;
 
-        public bool IsConnected
-        {
-            get { lock (sync) return client != null; }
-        }
-
         public async Task ConnectTcpAsync(string ip, int port, int timeoutMs)
         {
             DisconnectTcp();

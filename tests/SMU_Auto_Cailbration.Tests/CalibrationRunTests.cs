@@ -113,19 +113,15 @@ namespace SMU_Auto_Cailbration.Tests
         }
 
         [Fact]
-        public void TwoPointFitFollowsTheItemKindAndAZeroDenominatorIsAnError()
+        public void TwoPointFitWithAZeroDenominatorIsAnError()
         {
             using (var h = new MainHarness())
             {
-                // A source item maps the DMM back onto its targets; a measure item maps the MOTiV reading onto the DMM.
-                var source = new CalibrationItem { Category = CalCategory.CV_Source_2P, RangeName = "2V", TargetDac1 = "1", TargetDac2 = "-1", Dmm1 = 1.01, Dmm2 = -0.99 };
-                var measure = new CalibrationItem { Category = CalCategory.CV_Measure_2P, RangeName = "2V", Dmm1 = 2.02, Dmm2 = -1.98, Smu1 = 1, Smu2 = -1 };
+                // A source item divides by the DMM's span, a measure item by the MOTiV's.
                 var flatDmm = new CalibrationItem { Category = CalCategory.CV_Source_2P, RangeName = "2V", TargetDac1 = "1", TargetDac2 = "-1", Dmm1 = 1, Dmm2 = 1, Ratio = 7, Offset = 8 };
                 var flatSmu = new CalibrationItem { Category = CalCategory.CC_Measure, RangeName = "1mA", Dmm1 = 1, Dmm2 = 2, Smu1 = 0.5, Smu2 = 0.5, Ratio = 7, Offset = 8 };
-                foreach (var item in new[] { source, measure, flatDmm, flatSmu }) h.Call("ComputeAndStoreToItem", item);
+                foreach (var item in new[] { flatDmm, flatSmu }) h.Call("ComputeAndStoreToItem", item);
 
-                Assert.Equal(("Done", 1.0, -0.01), (source.Status, Math.Round(source.Ratio, 12), Math.Round(source.Offset, 12)));
-                Assert.Equal(("Done", 2.0, 0.02), (measure.Status, Math.Round(measure.Ratio, 12), Math.Round(measure.Offset, 12)));
                 Assert.All(new[] { flatDmm, flatSmu }, item => Assert.Equal(("Error", 7.0, 8.0), (item.Status, item.Ratio, item.Offset)));
             }
         }

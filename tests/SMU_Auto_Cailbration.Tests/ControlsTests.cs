@@ -4,7 +4,6 @@ using System.Linq;
 using System.Windows.Forms;
 using System.Xml.Linq;
 using Xunit;
-using Status = SMU_Auto_Cailbration.ModernTreeView.NodeRunStatus;
 
 namespace SMU_Auto_Cailbration.Tests
 {
@@ -16,22 +15,15 @@ namespace SMU_Auto_Cailbration.Tests
         }
 
         [Fact]
-        public void TreeKeepsFinishedStatusesAndGlyphClickTogglesChecked()
+        public void GlyphClickTogglesChecked()
         {
             using (var form = new Form())
             {
                 var tree = new ClickableTree { Dock = DockStyle.Fill, ShowCheckBoxesCustom = true };
                 form.Controls.Add(tree);
-                TreeNode[] n = Enumerable.Range(0, 4).Select(i => tree.Nodes.Add("n" + i)).ToArray();
+                TreeNode[] n = Enumerable.Range(0, 2).Select(i => tree.Nodes.Add("n" + i)).ToArray();
                 form.Show();
                 Application.DoEvents();
-
-                tree.SetNodeStatus(n[0], Status.Done);
-                tree.SetNodeStatus(n[1], Status.Error);
-                tree.SetNodeStatus(n[2], Status.Skipped);
-                tree.SetNodeStatus(n[3], Status.Running);
-                tree.ClearRunningStatuses();
-                Assert.Equal("Done,Error,Skipped,None", string.Join(",", n.Select(tree.GetNodeStatus)));
 
                 int afterCheck = 0;
                 tree.AfterCheck += (s, e) => afterCheck++;

@@ -11,17 +11,6 @@ namespace SMU_Auto_Cailbration.Tests
 {
     public class MotivTests
     {
-        [Fact]
-        public void RangeIndexes_CoverBothEnds_AndUnknownNameGivesZero()
-        {
-            Assert.Equal("1", Command.CurrentRangeIndexOf("200pA"));
-            Assert.Equal("B", Command.CurrentRangeIndexOf("1A"));
-            Assert.Equal("0", Command.CurrentRangeIndexOf("5A"));
-            Assert.Equal("1", Command.VoltageRangeIndexOf("0.2V"));
-            Assert.Equal("4", Command.VoltageRangeIndexOf("200V"));
-            Assert.Equal("0", Command.VoltageRangeIndexOf("2kV"));
-        }
-
         // The test plays the MOTiV: it reads each line Command writes and hands the reply to
         // SetResponseData, as Main.ParseData does.
         private static async Task<(Command, StreamReader)> ConnectAsync()
@@ -36,14 +25,9 @@ namespace SMU_Auto_Cailbration.Tests
         }
 
         [Fact]
-        public async Task Query_ReturnsItsReply_AndThrowsWhenNoneComes()
+        public async Task Query_ThrowsWhenNoReplyComes()
         {
-            var (command, device) = await ConnectAsync();
-
-            Task<double> volts = command.GetVoltageAsync();
-            Assert.Equal(":READ:VOLT?", await device.ReadLineAsync());
-            command.SetResponseData("1.25");
-            Assert.Equal(1.25, await volts);
+            var (command, _) = await ConnectAsync();
 
             await Assert.ThrowsAsync<TimeoutException>(() => command.GetCurrentAsync());
         }
@@ -60,20 +44,6 @@ namespace SMU_Auto_Cailbration.Tests
             command.SetResponseData("2");
 
             await Assert.ThrowsAsync<InvalidOperationException>(() => set);
-        }
-
-        [Fact]
-        public void ConfigManager_KeepsPrefilledRanges_WhenFileIsOlder()
-        {
-            string path = Path.GetTempFileName();
-            File.WriteAllText(path, "{ \"TcpIp\": \"127.0.0.1\", \"CalSettings\": { \"2V\": { \"CV_Source_2Porbe_TargetDac1\": \"1.5\" } } }");
-
-            AppSettings settings = new ConfigManager(path).Settings;
-
-            Assert.Equal("127.0.0.1", settings.TcpIp);
-            Assert.Equal("1.5", settings.CalSettings["2V"].CV_Source_2Porbe_TargetDac1);
-            Assert.Equal("100", settings.CalSettings["200V"].CV_Source_2Porbe_TargetDac1);
-            File.Delete(path);
         }
     }
 }

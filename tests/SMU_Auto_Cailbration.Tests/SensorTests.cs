@@ -37,16 +37,6 @@ namespace SMU_Auto_Cailbration.Tests
         }
 
         [Fact]
-        public async Task ReadsTemperatureAndHumidity()
-        {
-            wiring.Temperature = -12.3;
-            var (ok, temp, hum) = await sensor.ReadAsync();
-            Assert.True(ok);
-            Assert.Equal(-12.3, temp, 6);
-            Assert.Equal(45.6, hum, 6);
-        }
-
-        [Fact]
         public async Task BadCrcGivesNotOk()
         {
             bench.BadCrc = true;

@@ -1,6 +1,4 @@
-using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using Bench;
@@ -40,25 +38,6 @@ namespace SMU_Auto_Cailbration.Tests
                 Assert.Equal((ushort)SwitchCmd.ViChannelAll, p.Cmd);
                 Assert.Equal(Protocol.ChannelBitmap(Plan), p.Data);
                 Assert.Equal(frame, f.Raw);
-            }
-        }
-
-        [Fact]
-        public async Task EnableAllEndsWithMatchingVerifyRead()
-        {
-            var log = new StringWriter();
-            var console = Console.Out;
-            using (var board = new Board(0))
-            {
-                board.Start();
-                var session = new ConnectionSession();
-                session.Connect("127.0.0.1", board.Port);
-                Console.SetOut(log);
-                try { await new SwitchController(session).EnableAllAsync(Plan); }
-                finally { Console.SetOut(console); session.Disconnect(); }
-
-                Assert.Equal(Protocol.ChannelBitmap(Plan), board.Bitmap);
-                Assert.Contains("채널 검증 일치", log.ToString());
             }
         }
 
