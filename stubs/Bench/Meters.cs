@@ -1,4 +1,4 @@
-// Stand-in bench: the GPIB meters (3458A, 6517B, 2450) reached through the VISA replacement.
+// Stand-in bench: the GPIB meters (3458A or 2000, 6517B, 2450) reached through the VISA replacement.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -26,7 +26,7 @@ namespace Bench
         public Meters(Wiring wiring, int port, int dmmAddress, int ammeterAddress, int smuAddress) : base(port)
         {
             _wiring = wiring;
-            _meters[dmmAddress] = Dmm3458A;
+            _meters[dmmAddress] = Voltmeter;
             _meters[ammeterAddress] = Ammeter6517B;
             _meters[smuAddress] = Smu2450;
         }
@@ -62,13 +62,15 @@ namespace Bench
 
         private static string Reading(double value) => value.ToString("E9", Inv);
 
-        // 3458A: ID? 와 TARM SGL(한 번 측정)만 응답, 나머지(RESET, CSB, FUNC ...)는 받기만 한다.
-        private string Dmm3458A(string cmd)
+        // 3458A 또는 2000: ID?/*IDN? 와 TARM SGL/:READ?(한 번 측정)만 응답, 나머지(RESET, CSB, FUNC, *CLS, :SENS:...)는 받기만 한다.
+        private string Voltmeter(string cmd)
         {
             switch (cmd.ToUpperInvariant())
             {
                 case "ID?": return "HP3458A";
-                case "TARM SGL": return Reading(Wiring.MeterReading(_wiring.Output));
+                case "*IDN?": return "KEITHLEY INSTRUMENTS INC.,MODEL 2000,0000000,A00/A01";
+                case "TARM SGL":
+                case ":READ?": return Reading(Wiring.MeterReading(_wiring.Output));
                 default: return null;
             }
         }

@@ -113,6 +113,28 @@ namespace SMU_Auto_Cailbration.Tests
         }
 
         [Fact]
+        public void Keithley2000VoltmeterIsReadThroughRead()
+        {
+            AppSettings s = ConfigManager.Instance.Settings;
+            Shorten(s.CalSettings["2V"]);
+            s.CalResults.Clear();
+
+            using (var h = new MainHarness())
+            {
+                s.Device = "keithley 2000";
+                h.ConnectAll();
+                AddToTree(h, "Source", "CV 2p", "2V");
+                h.Ui(() => Nodes(h.Control<ModernTreeView>("treeView1").Nodes).First(n => n.Text == "Test").Checked = false);
+
+                h.Click("StartButton");
+                h.WaitFor(() => !h.Field<bool>("_calRunning"), 60, "the run to end");
+
+                CalResult r = s.CalResults["CV_Source_2P|2V||"];
+                Near(Source(2), r.Ratio, r.Offset, "CV source 2V through the 2000");
+            }
+        }
+
+        [Fact]
         public void TwoPointFitWithAZeroDenominatorIsAnError()
         {
             using (var h = new MainHarness())
