@@ -41,8 +41,7 @@ namespace SMU_Auto_Cailbration.Tests
 
             Directory.CreateDirectory(dir);
             string app = Path.Combine(dir, "A"), bench = Path.Combine(dir, "B");
-            socat = Process.Start(new ProcessStartInfo("socat", $"pty,raw,echo=0,link={app} pty,raw,echo=0,link={bench}") { UseShellExecute = false });
-            for (int i = 0; i < 50 && !(File.Exists(app) && File.Exists(bench)); i++) Thread.Sleep(100);
+            socat = PtyPair(app, bench);
             Sensor = new Bench.Sensor(Wiring, bench);
             Sensor.Start();
 
@@ -83,6 +82,14 @@ namespace SMU_Auto_Cailbration.Tests
             ui.Start();
             Assert.True(ready.Wait(30000), "the window did not open");
             Assert.Null(failed);
+        }
+
+        /// <summary>A socat pseudo-terminal pair linked at a and b, once both links stand.</summary>
+        public static Process PtyPair(string a, string b)
+        {
+            var socat = Process.Start(new ProcessStartInfo("socat", $"pty,raw,echo=0,link={a} pty,raw,echo=0,link={b}") { UseShellExecute = false });
+            for (int i = 0; i < 50 && !(File.Exists(a) && File.Exists(b)); i++) Thread.Sleep(100);
+            return socat;
         }
 
         private void AnswerMessageBoxes()

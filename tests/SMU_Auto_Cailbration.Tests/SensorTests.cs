@@ -1,7 +1,6 @@
 using System;
 using System.Diagnostics;
 using System.IO;
-using System.Threading;
 using System.Threading.Tasks;
 using Xunit;
 
@@ -20,8 +19,7 @@ namespace SMU_Auto_Cailbration.Tests
         {
             Directory.CreateDirectory(dir);
             string a = Path.Combine(dir, "A"), b = Path.Combine(dir, "B");
-            socat = Process.Start(new ProcessStartInfo("socat", $"pty,raw,echo=0,link={a} pty,raw,echo=0,link={b}") { UseShellExecute = false });
-            for (int i = 0; i < 50 && !(File.Exists(a) && File.Exists(b)); i++) Thread.Sleep(100);
+            socat = MainHarness.PtyPair(a, b);
             bench = new Bench.Sensor(wiring, b);
             bench.Start();
             sensor.Connect(a, 9600);
