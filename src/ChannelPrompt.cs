@@ -12,7 +12,7 @@ namespace SMU_Auto_Cailbration
         /// </summary>
         public static (string ip, string port, string name) ShowDialog(string caption, string defaultIP, string defaultPort, string defaultName = "")
         {
-            Form prompt = new Form()
+            using Form prompt = new Form()
             {
                 Width = 350,
                 Height = 220,

@@ -115,8 +115,9 @@ namespace SMU_Auto_Cailbration
                 // is ever addressed.
                 string resourceName = $"GPIB0::{address}::INSTR";
 
-                // A new session overwrites the field without disposing any session already held
-                // there, so repeated connects should be preceded by a disconnect.
+                // A session already held there is disposed first, so a repeated connect does not
+                // leave it open.
+                gpibSession?.Dispose();
                 gpibSession = new GpibSession(resourceName);
                 {
                     // The short probe timeout makes an absent instrument fail within about 1.2 s
@@ -163,6 +164,7 @@ namespace SMU_Auto_Cailbration
             try
             {
                 string resourceName = $"GPIB0::{address}::INSTR";
+                gpibSession?.Dispose();
                 gpibSession = new GpibSession(resourceName);
                 {
                     gpibSession.Timeout = ConnectProbeTimeoutMs;
@@ -202,6 +204,7 @@ namespace SMU_Auto_Cailbration
                 Console.WriteLine("시작");
                 string resourceName = $"GPIB0::{address}::INSTR";
                 Console.WriteLine(resourceName);
+                gpibSessionCurrent?.Dispose();
                 gpibSessionCurrent = new GpibSession(resourceName);
                 {
                     gpibSessionCurrent.Timeout = ConnectProbeTimeoutMs;
@@ -242,6 +245,7 @@ namespace SMU_Auto_Cailbration
             try
             {
                 string resourceName = $"GPIB0::{address}::INSTR";
+                gpibSessionCurrent?.Dispose();
                 gpibSessionCurrent = new GpibSession(resourceName);
                 {
                     gpibSessionCurrent.Timeout = ConnectProbeTimeoutMs;
@@ -288,6 +292,7 @@ namespace SMU_Auto_Cailbration
             try
             {
                 string resourceName = $"GPIB0::{address}::INSTR";
+                gpibSessionAux?.Dispose();
                 gpibSessionAux = new GpibSession(resourceName);
                 {
                     gpibSessionAux.Timeout = ConnectProbeTimeoutMs;

@@ -560,8 +560,8 @@ namespace SMU_Auto_Cailbration
             // The order matters. "mV" and "mA" must be tested before "V" and "A", because "A" also
             // ends "mA", "nA", "uA" and "pA". If "A" came first, "100mA" would take the bare "A"
             // multiplier and leave "100m" to fail the parse.
-            var suffixes = new[] { ("mV", CvCurrentLimitFixed), ("pA", 1e-12), ("nA", 1e-9), ("uA", 1e-6),
-                                   ("mA", CvCurrentLimitFixed), ("V", 1.0), ("A", 1.0) };
+            var suffixes = new[] { ("mV", 1e-3), ("pA", 1e-12), ("nA", 1e-9), ("uA", 1e-6),
+                                   ("mA", 1e-3), ("V", 1.0), ("A", 1.0) };
 
             foreach (var (suffix, mult) in suffixes)
             {

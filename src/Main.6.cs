@@ -94,8 +94,7 @@ namespace SMU_Auto_Cailbration
             int sent = 0, skipped = 0, failed = 0;
             _initRunning = true;
             SetInitRunningUi(true);
-            // This try has no catch, so an exception from the final save leaves the handler after
-            // the finally block has restored the UI.
+            // The finally block restores the UI whatever happens; a failed save is counted below.
             try
             {
                 foreach (InitTarget t in targets)
@@ -126,7 +125,17 @@ namespace SMU_Auto_Cailbration
                 if (sent > 0 && saveEeprom)
                 {
                     Console.WriteLine("[SelectInit] EEPROM 저장(save)");
-                    await command.SendCalCommandAsync("save");
+                    // A failed save counts as one failure in the summary instead of escaping this
+                    // async void handler.
+                    try
+                    {
+                        await command.SendCalCommandAsync("save");
+                    }
+                    catch (Exception ex)
+                    {
+                        failed++;
+                        Console.WriteLine("[SelectInit] EEPROM 저장 실패: " + ex.Message);
+                    }
                 }
             }
             finally
@@ -339,7 +348,7 @@ namespace SMU_Auto_Cailbration
                 // A reply that fails to parse is left out of the DMM average, but the SMU value is
                 // still added, so the two averages can rest on different sample counts. In the log
                 // line, a failed parse prints as 0.
-                if (double.TryParse(gpibRes, out double dVal)) dmmValues.Add(dVal);
+                if (double.TryParse(gpibRes, NumberStyles.Float, CultureInfo.InvariantCulture, out double dVal)) dmmValues.Add(dVal);
                 UpdateDmmDisplay(HighDmmName(), false, gpibRes); // High DMM (2000/3458) 표시창
 
                 // TCP 읽기
@@ -384,7 +393,7 @@ namespace SMU_Auto_Cailbration
                 {
                     gpibRes = await gpib.QueryGpibAsync("TARM SGL");
                 }
-                if (double.TryParse(gpibRes, out double dVal)) dmmValues.Add(dVal);
+                if (double.TryParse(gpibRes, NumberStyles.Float, CultureInfo.InvariantCulture, out double dVal)) dmmValues.Add(dVal);
                 UpdateDmmDisplay(HighDmmName(), false, gpibRes);
                 Console.WriteLine($"[측정 {i + 1}/{count}] DMM: {dVal}");
             }
@@ -425,7 +434,7 @@ namespace SMU_Auto_Cailbration
                     gpibRes = await gpib.QueryGpibAsync("TARM SGL");
                 }
 
-                if (double.TryParse(gpibRes, out double dVal)) dmmValues.Add(dVal);
+                if (double.TryParse(gpibRes, NumberStyles.Float, CultureInfo.InvariantCulture, out double dVal)) dmmValues.Add(dVal);
                 UpdateDmmDisplay(HighDmmName(), true, gpibRes);
 
                 // TCP 읽기
@@ -470,7 +479,7 @@ namespace SMU_Auto_Cailbration
                 {
                     gpibRes = await gpib.QueryGpibAsync("TARM SGL");
                 }
-                if (double.TryParse(gpibRes, out double dVal)) dmmValues.Add(dVal);
+                if (double.TryParse(gpibRes, NumberStyles.Float, CultureInfo.InvariantCulture, out double dVal)) dmmValues.Add(dVal);
                 UpdateDmmDisplay(HighDmmName(), true, gpibRes);
                 Console.WriteLine($"[측정 {i + 1}/{count}] DMM: {dVal}");
             }
@@ -633,7 +642,7 @@ namespace SMU_Auto_Cailbration
                 // 6517 DMM 측정
                 string gpibRes = await gpib.QueryGpibCurrentAsync("READ?");
 
-                if (double.TryParse(gpibRes, out double dVal)) dmmValues.Add(dVal);
+                if (double.TryParse(gpibRes, NumberStyles.Float, CultureInfo.InvariantCulture, out double dVal)) dmmValues.Add(dVal);
                 UpdateDmmDisplay("6517", true, gpibRes);
 
                 // SMU(TCP) 전류 동시 측정
@@ -660,7 +669,7 @@ namespace SMU_Auto_Cailbration
 
                 string resText = await gpib.QueryGpibCurrentAsync("READ?");
 
-                if (double.TryParse(resText, out double dVal)) dmmValues.Add(dVal);
+                if (double.TryParse(resText, NumberStyles.Float, CultureInfo.InvariantCulture, out double dVal)) dmmValues.Add(dVal);
                 UpdateDmmDisplay("6517", true, resText);
 
                 Console.WriteLine($"[측정 {i + 1}/{count}] 6517 DMM: {dVal}");

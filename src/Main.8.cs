@@ -88,100 +88,106 @@ namespace SMU_Auto_Cailbration
             bool overall = true;
             var results = new List<TestPointResult>();
 
-            for (int i = 0; i < tc.Points.Count; i++)
+            try
             {
-                token.ThrowIfCancellationRequested();
-
-                // An unparseable point becomes 0, so it is still sourced and compared rather than
-                // skipped.
-                double p = double.TryParse(tc.Points[i], out var pv) ? pv : 0;
-                int n = i + 1;
-                string srcLabel = TestSourceRowLabel(item, n, vc, un);
-                string delayLabel = item.IsLimit ? "Delay" : $"Delay {n}";
-                string realLabel = TestRealRowLabel(item, n, un);
-
-                SetRunStage(srcLabel);
-
-                // Limit items always use the common stable delay; other items take a per-point
-                // delay when one parses, else fall back to it.
-                int ptDelay = item.IsLimit ? srcDelay
-                    : (i < tc.PointDelays.Count && int.TryParse(tc.PointDelays[i], out var pd)) ? pd : srcDelay;
-
-                double reference, motiv;
-
-                if (isAux)
+                for (int i = 0; i < tc.Points.Count; i++)
                 {
-                    bool sourceV = item.AuxType == "VAux";
-                    await Set2450LevelAsync(sourceV, p);
-                    SetRunStage(delayLabel);
-                    await Task.Delay(ptDelay, token);
-                    SetRunStage(realLabel);
-                    reference = await Read2450SourceAsync(sourceV);
-                    motiv = await command.GetPdAsync();
-                }
-                else
-                {
-                    // For limit items the first point was already applied by
-                    // PowerOnAfterSetupAsync, so only later points send a new limit DAC value.
-                    if (item.IsLimit)
+                    token.ThrowIfCancellationRequested();
+
+                    // An unparseable point becomes 0, so it is still sourced and compared rather than
+                    // skipped.
+                    double p = double.TryParse(tc.Points[i], out var pv) ? pv : 0;
+                    int n = i + 1;
+                    string srcLabel = TestSourceRowLabel(item, n, vc, un);
+                    string delayLabel = item.IsLimit ? "Delay" : $"Delay {n}";
+                    string realLabel = TestRealRowLabel(item, n, un);
+
+                    SetRunStage(srcLabel);
+
+                    // Limit items always use the common stable delay; other items take a per-point
+                    // delay when one parses, else fall back to it.
+                    int ptDelay = item.IsLimit ? srcDelay
+                        : (i < tc.PointDelays.Count && int.TryParse(tc.PointDelays[i], out var pd)) ? pd : srcDelay;
+
+                    double reference, motiv;
+
+                    if (isAux)
                     {
-                        if (i > 0)
-                            await SendLimitDacAsync(item, tc.Points[i]);
+                        bool sourceV = item.AuxType == "VAux";
+                        await Set2450LevelAsync(sourceV, p);
+                        SetRunStage(delayLabel);
+                        await Task.Delay(ptDelay, token);
+                        SetRunStage(realLabel);
+                        reference = await Read2450SourceAsync(sourceV);
+                        motiv = await command.GetPdAsync();
                     }
                     else
                     {
-                        state.TargetVoltage = tc.Points[i];
-                        await command.SendTransmitDacOutputAmplAsync();
+                        // For limit items the first point was already applied by
+                        // PowerOnAfterSetupAsync, so only later points send a new limit DAC value.
+                        if (item.IsLimit)
+                        {
+                            if (i > 0)
+                                await SendLimitDacAsync(item, tc.Points[i]);
+                        }
+                        else
+                        {
+                            state.TargetVoltage = tc.Points[i];
+                            await command.SendTransmitDacOutputAmplAsync();
+                        }
+
+                        if (!item.IsLimit) SetRunStage(delayLabel);
+                        await SettleLowCurrentOrDelayAsync(item, ptDelay, token);
+                        SetRunStage(realLabel);
+
+                        var (dmm, smu) = await ReadPointAsync(item, 1, 0, token);
+
+                        if (item.ReadsSmu) { reference = dmm; motiv = smu; }
+                        else { reference = dmm; motiv = p; }
                     }
 
-                    if (!item.IsLimit) SetRunStage(delayLabel);
-                    await SettleLowCurrentOrDelayAsync(item, ptDelay, token);
-                    SetRunStage(realLabel);
+                    if (DiagnoseCcSourcePath && ReconnectEligible(item)
+                        && IsPathGrossMismatch(reference, motiv, PathFloorFor(item)))
+                    {
+                        _measPathBad = true;
+                        Console.WriteLine($"[재연결] {item.DisplayName}: Test 포인트 {i + 1} 총불일치(ref={reference:G4} vs {motiv:G4}) → 스위치 재이동 후 재확인");
+                        // The auxiliary source output is switched off on this early exit too, so it is
+                        // never left driving after an abort.
+                        if (isAux) await gpib.WriteGpibAuxAsync(":OUTP OFF");
+                        // A gross mismatch aborts the test early and returns the running result,
+                        // leaving tc.Results and OverallResult untouched; the caller is expected to
+                        // reconnect and recheck.
+                        return overall;
+                    }
 
-                    var (dmm, smu) = await ReadPointAsync(item, 1, 0, token);
+                    double error = Math.Abs(motiv - reference);
+                    // When the SMU reads, the reference meter value is the expected value; otherwise
+                    // the commanded point itself is.
+                    double theoretical = item.ReadsSmu ? reference : motiv;
+                    // Allowed band is percent of the theoretical value plus a fixed offset; e.g. 0.05%
+                    // of 1.0 V plus 0.0002 V gives 0.0007 V.
+                    double allowed = tolPct / 100.0 * Math.Abs(theoretical) + tolOff;
+                    bool pass = error <= allowed;
+                    if (!pass) overall = false;
 
-                    if (item.ReadsSmu) { reference = dmm; motiv = smu; }
-                    else { reference = dmm; motiv = p; }
+                    double errorPct = ComputeErrorPercent(error, allowed);
+
+                    if (_followRunning)
+                        UpdateTestResultRow(i + 1, reference, motiv, allowed, error, errorPct, pass, vc, un, item);
+
+                    results.Add(new TestPointResult
+                    {
+                        Reference = reference.ToString("G6"), Motiv = motiv.ToString("G6"),
+                        Allowed = allowed.ToString("G6"), Error = error.ToString("G6"), ErrorPercent = errorPct.ToString("F3"), Pass = pass
+                    });
                 }
-
-                if (DiagnoseCcSourcePath && ReconnectEligible(item)
-                    && IsPathGrossMismatch(reference, motiv, PathFloorFor(item)))
-                {
-                    _measPathBad = true;
-                    Console.WriteLine($"[재연결] {item.DisplayName}: Test 포인트 {i + 1} 총불일치(ref={reference:G4} vs {motiv:G4}) → 스위치 재이동 후 재확인");
-                    // The auxiliary source output is switched off on this early exit too, so it is
-                    // never left driving after an abort.
-                    if (isAux) await gpib.WriteGpibAuxAsync(":OUTP OFF");
-                    // A gross mismatch aborts the test early and returns the running result,
-                    // leaving tc.Results and OverallResult untouched; the caller is expected to
-                    // reconnect and recheck.
-                    return overall;
-                }
-
-                double error = Math.Abs(motiv - reference);
-                // When the SMU reads, the reference meter value is the expected value; otherwise
-                // the commanded point itself is.
-                double theoretical = item.ReadsSmu ? reference : motiv;
-                // Allowed band is percent of the theoretical value plus a fixed offset; e.g. 0.05%
-                // of 1.0 V plus 0.0002 V gives 0.0007 V.
-                double allowed = tolPct / 100.0 * Math.Abs(theoretical) + tolOff;
-                bool pass = error <= allowed;
-                if (!pass) overall = false;
-
-                double errorPct = ComputeErrorPercent(error, allowed);
-
-                if (_followRunning)
-                    UpdateTestResultRow(i + 1, reference, motiv, allowed, error, errorPct, pass, vc, un, item);
-
-                results.Add(new TestPointResult
-                {
-                    Reference = reference.ToString("G6"), Motiv = motiv.ToString("G6"),
-                    Allowed = allowed.ToString("G6"), Error = error.ToString("G6"), ErrorPercent = errorPct.ToString("F3"), Pass = pass
-                });
             }
-
-            // The auxiliary source output is always turned off after the point loop.
-            if (isAux) await gpib.WriteGpibAuxAsync(":OUTP OFF");
+            finally
+            {
+                // The auxiliary source output is always turned off after the point loop, also
+                // when a read throws or the run is cancelled.
+                if (isAux) await gpib.WriteGpibAuxAsync(":OUTP OFF");
+            }
 
             tc.Results = results;
             tc.OverallResult = overall ? "PASS" : "FAIL";

@@ -507,8 +507,9 @@ namespace SMU_Auto_Cailbration
         private async Task Set2450LevelAsync(bool sourceVoltage, double level)
         {
             string func = sourceVoltage ? "VOLT" : "CURR";
-            // The level uses default double formatting in the current culture.
-            await gpib.WriteGpibAuxAsync($":SOUR:{func} {level}");
+            // The level uses default double formatting with a decimal point, whatever the PC's
+            // culture.
+            await gpib.WriteGpibAuxAsync($":SOUR:{func} {level.ToString(CultureInfo.InvariantCulture)}");
         }
 
         /// <summary>
@@ -520,7 +521,7 @@ namespace SMU_Auto_Cailbration
             string resp = await gpib.QueryGpibAuxAsync(q);
             UpdateDmmDisplay("2450", !sourceVoltage /* CAux=전류 단위(A), VAux=전압(V) */, resp);
             // An unparsable response counts as 0 and still enters the average.
-            return double.TryParse(resp, out var v) ? v : 0;
+            return double.TryParse(resp, NumberStyles.Float, CultureInfo.InvariantCulture, out var v) ? v : 0;
         }
 
         private async Task MeasureAuxPointToItem(

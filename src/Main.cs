@@ -740,9 +740,10 @@ namespace SMU_Auto_Cailbration
             }
             catch (Exception ex)
             {
-                // Switch errors are only logged here, not rethrown. The caller carries on with
-                // whatever relay state is left.
+                // Switch errors are logged and rethrown, so the item is not run on a partial or
+                // unknown relay state.
                 Console.WriteLine($"[Switch] 이동 실패: {categoryKey} {range} — {ex.Message}");
+                throw;
             }
         }
         /// <summary>

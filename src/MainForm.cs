@@ -35,14 +35,14 @@ namespace SMU_Auto_Cailbration
         /// </summary>
         public static readonly FixedRangeDef[] FixedRangeDefs = new FixedRangeDef[]
         {
-            new FixedRangeDef() { Key = "CvCurrent2P",        Display = "CV Currnet Range 2Probe",    TargetIsVoltage = true,  DefaultValue = "100mA" },
-            new FixedRangeDef() { Key = "CvCurrent4P",        Display = "CV Currnet Range 4Probe",    TargetIsVoltage = true,  DefaultValue = "1mA"   },
-            new FixedRangeDef() { Key = "CcVoltage2P",        Display = "CC Voltage Range 2Probe",    TargetIsVoltage = false, DefaultValue = "200V"  },
-            new FixedRangeDef() { Key = "CcVoltage4P",        Display = "CC Voltage Range 4Probe",    TargetIsVoltage = false, DefaultValue = "200V"  },
-            new FixedRangeDef() { Key = "CcHighLimitCurrent", Display = "CC High Limit Current Range", TargetIsVoltage = true,  DefaultValue = "100mA" },
-            new FixedRangeDef() { Key = "CcLowLimitCurrent",  Display = "CC Low Limit Current Range",  TargetIsVoltage = true,  DefaultValue = "100mA" },
-            new FixedRangeDef() { Key = "CvHighLimitVoltage", Display = "CV High Limit Voltage Range", TargetIsVoltage = false, DefaultValue = "200V"  },
-            new FixedRangeDef() { Key = "CvLowLimitVoltage",  Display = "CV Low Limit Voltage Range",  TargetIsVoltage = false, DefaultValue = "200V"  },
+            new FixedRangeDef() { Key = "CvCurrent2P",        Display = "CV Currnet Range 2Probe",    TargetIsVoltage = false, DefaultValue = "100mA" },
+            new FixedRangeDef() { Key = "CvCurrent4P",        Display = "CV Currnet Range 4Probe",    TargetIsVoltage = false, DefaultValue = "1mA"   },
+            new FixedRangeDef() { Key = "CcVoltage2P",        Display = "CC Voltage Range 2Probe",    TargetIsVoltage = true,  DefaultValue = "200V"  },
+            new FixedRangeDef() { Key = "CcVoltage4P",        Display = "CC Voltage Range 4Probe",    TargetIsVoltage = true,  DefaultValue = "200V"  },
+            new FixedRangeDef() { Key = "CcHighLimitCurrent", Display = "CC High Limit Current Range", TargetIsVoltage = false, DefaultValue = "100mA" },
+            new FixedRangeDef() { Key = "CcLowLimitCurrent",  Display = "CC Low Limit Current Range",  TargetIsVoltage = false, DefaultValue = "100mA" },
+            new FixedRangeDef() { Key = "CvHighLimitVoltage", Display = "CV High Limit Voltage Range", TargetIsVoltage = true,  DefaultValue = "200V"  },
+            new FixedRangeDef() { Key = "CvLowLimitVoltage",  Display = "CV Low Limit Voltage Range",  TargetIsVoltage = true,  DefaultValue = "200V"  },
         };
 
         public static readonly string[] ResistorGroups = new string[] { "Source", "Measure", "Limit" };
@@ -132,7 +132,7 @@ namespace SMU_Auto_Cailbration
         private static readonly double[] VoltageRangeLimits = new double[] { double.MaxValue, 0.204, 2.04, 20.4, 204.0 };
         private static readonly double[] CurrentRangeLimits = new double[]
         {
-            double.MaxValue, 2.04e-9, 2.04e-9, 2.04e-8, 1.02e-7, 1.02e-6, 1.02e-5, 1.02e-4, 1.02e-3, 1.02e-2, 0.102, 1.02
+            double.MaxValue, 2.04e-10, 2.04e-9, 2.04e-8, 1.02e-7, 1.02e-6, 1.02e-5, 1.02e-4, 1.02e-3, 1.02e-2, 0.102, 1.02
         };
         // Resistor values in ohms (index 1..15 matches ResistorNames)
         private static readonly double[] ResistorOhms = new double[]
@@ -155,11 +155,17 @@ namespace SMU_Auto_Cailbration
 
 
         [StructLayout(LayoutKind.Sequential)]
+        private struct RECT    // Win32 RECT: edges, not a size
+        {
+            public int Left, Top, Right, Bottom;
+        }
+
+        [StructLayout(LayoutKind.Sequential)]
         private struct MONITORINFO
         {
             public int cbSize;
-            public Rectangle rcMonitor;   // entire monitor
-            public Rectangle rcWork;      // work area, i.e. excluding taskbar
+            public RECT rcMonitor;   // entire monitor
+            public RECT rcWork;      // work area, i.e. excluding taskbar
             public uint dwFlags;
         }
 

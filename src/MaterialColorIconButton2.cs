@@ -112,6 +112,12 @@ namespace SMU_Auto_Cailbration
             EnsureRegion();
         }
 
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing) _imgAttributes.Dispose();
+            base.Dispose(disposing);
+        }
+
         protected override void OnMouseEnter(EventArgs e)
         {
             _isHovered = true;

@@ -258,6 +258,8 @@ namespace SMU_Auto_Cailbration
                 // hover 오버레이 (색 지정 시 그 색, 없으면 배경 대비 자동 색)
                 Color hoverTint = _hoverColor.IsEmpty ? AutoContrastColor() : _hoverColor;
                 FillOverlay(g, path, hoverTint, _hoverAmount, _hoverStrength);
+                // press 오버레이: 누르는 동안 어둡게 (PressDarken)
+                FillOverlay(g, path, Color.Black, _pressAmount, _pressStrength);
             }
 
             // --- ripple: 기본은 배경 반대색(밝은 배경=검정/어두운 배경=흰색) ---

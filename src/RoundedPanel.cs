@@ -103,6 +103,7 @@ namespace SMU_Auto_Cailbration
             {
                 g.FillPath(brush, path);
             }
+            base.OnPaint(e);   // Paint 이벤트 구독자가 그 위에 그린다
         }
     }
 }

@@ -456,12 +456,9 @@ namespace SMU_Auto_Cailbration
             return sec;
         }
 
-        /// <summary>
-        /// The title reads "CC Source", the same text as the source section.
-        /// </summary>
         public static CalSection CreateCCMeasureSection(string range, RangeConfig config)
         {
-            var sec = new CalSection($"--- CC Source {range} Range ---", range);
+            var sec = new CalSection($"--- CC Measure {range} Range ---", range);
             sec.Rows.Add(new CalRow(sec.Title, "", true));
 
             sec.Rows.Add(new CalRow("Delay", config.CC_Measure_StableDelay));
@@ -504,9 +501,7 @@ namespace SMU_Auto_Cailbration
 
         public static CalSection CreateCVHighLimitSection(string range, RangeConfig config)
         {
-            // The title reads "CV Low Limit Source", the same as the low-limit section, so the two
-            // can only be told apart by their rows' config values.
-            var sec = new CalSection($"--- CV Low Limit Source {range} Range ---", range);
+            var sec = new CalSection($"--- CV High Limit Source {range} Range ---", range);
             sec.Rows.Add(new CalRow(sec.Title, "", true));
 
             sec.Rows.Add(new CalRow("Delay", config.CV_High_Limit_StableDelay));

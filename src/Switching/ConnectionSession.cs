@@ -32,6 +32,8 @@ namespace SMU_Auto_Cailbration.Switching
 
         /// <summary>비동기 송수신에서 응답을 기다리는 요청 1건</summary>
         private volatile TaskCompletionSource<ParsedFrame> _pending;
+        /// <summary>대기 중인 요청의 CMD (응답 프레임은 같은 CMD 의 패킷을 담는다)</summary>
+        private volatile int _pendingCmd;
 
         /// <summary>모든 수신 프레임(요청/응답 외의 알람 등도 포함, 수신 스레드에서 발생)</summary>
         public event Action<ParsedFrame> FrameReceived;
@@ -82,6 +84,8 @@ namespace SMU_Auto_Cailbration.Switching
             // flag rather than an I/O error.
             try { _rx?.Stop(); } catch { }
             try { _tx?.Close(); } catch { }
+            // A request still waiting fails now instead of running into its timeout.
+            _pending?.TrySetException(new InvalidOperationException("연결 해제됨"));
             _rx = null;
             _tx = null;
             IsConnected = false;
@@ -116,7 +120,8 @@ namespace SMU_Auto_Cailbration.Switching
             {
                 var tcs = new TaskCompletionSource<ParsedFrame>();
                 // Set before sending so a reply arriving before the send call returns still
-                // completes this request.
+                // completes this request. CMD is bytes 3-4 of the inner packet.
+                _pendingCmd = (innerPacket[3] << 8) | innerPacket[4];
                 _pending = tcs;
                 _tx.SendFrame(innerPacket, addr2, ch2);
                 Stats.TxFrames++;
@@ -150,9 +155,9 @@ namespace SMU_Auto_Cailbration.Switching
 
             // 비동기 요청/응답 대기 중이면 먼저 깨워 줍니다(응답이 아니어도 알람 등은 아래로 흘려보냄).
             var pending = _pending;
-            // Any frame completes the pending request, including unsolicited alarms; the frame is
-            // not matched to the command sent.
-            if (pending != null) pending.TrySetResult(frame);
+            // Only a frame holding a packet with the sent CMD completes the pending request;
+            // unsolicited alarms and late replies to other commands only go to FrameReceived.
+            if (pending != null && frame.Packets.Exists(p => p.Cmd == _pendingCmd)) pending.TrySetResult(frame);
 
             var handler = FrameReceived;
             if (handler != null) handler(frame);

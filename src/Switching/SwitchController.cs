@@ -139,9 +139,14 @@ namespace SMU_Auto_Cailbration.Switching
         private async Task SendAsync(byte[] inner)
         {
             var resp = await _session.SendAndReceiveAsync(inner, Addr, Ch, TimeoutMs);
-            // Error replies are only logged; the caller is not told that a command failed.
+            // An error reply is logged and thrown, so the caller knows the switch state did not
+            // change.
             foreach (var p in resp.Packets)
-                if (p.IsError) Console.WriteLine($"[Switch] 응답 오류: cmd=0x{p.Cmd:X4} err=0x{p.Err:X2}");
+                if (p.IsError)
+                {
+                    Console.WriteLine($"[Switch] 응답 오류: cmd=0x{p.Cmd:X4} err=0x{p.Err:X2}");
+                    throw new InvalidOperationException($"스위치 응답 오류: cmd=0x{p.Cmd:X4} err=0x{p.Err:X2}");
+                }
         }
     }
 }

@@ -42,14 +42,17 @@ namespace SMU_Auto_Cailbration.Switching
             {
                 Client = new TcpClient();
                 var ar = Client.BeginConnect(Host, Port, null, null);
-                // Waits at most TimeoutMs for the connect; the client is closed before throwing so
-                // no half-open socket is kept.
+                // Waits at most TimeoutMs for the connect; on a timeout or refusal the client is
+                // closed and dropped before throwing, so no half-open socket is kept and the next
+                // Connect makes a new one.
                 if (!ar.AsyncWaitHandle.WaitOne(TimeoutMs))
                 {
                     Client.Close();
+                    Client = null;
                     throw new TimeoutException($"연결 시간 초과: {Host}:{Port}");
                 }
-                Client.EndConnect(ar);
+                try { Client.EndConnect(ar); }
+                catch { Client.Close(); Client = null; throw; }
             }
             // Runs for caller-supplied clients too, so their timeouts are overwritten with this
             // sender's value.

@@ -24,6 +24,9 @@ namespace Bench
         /// <summary>저장된 릴레이 비트맵(처음엔 모두 OFF)</summary>
         public byte[] Bitmap { get; private set; } = Protocol.ChannelBitmap(new SwitchFunc[0]);
 
+        /// <summary>Nonzero: every request is answered with this ERR and changes nothing (a board fault).</summary>
+        public volatile byte Err;
+
         public Board(int port)
         {
             _listener = new TcpListener(IPAddress.Loopback, port);
@@ -74,6 +77,8 @@ namespace Bench
         {
             if (!p.CrcOk || !frameOk)
                 return Protocol.BuildPacket(p.Addr, p.Ch, p.Cmd, null, (byte)ErrCode.FrameErr);
+            if (Err != 0)
+                return Protocol.BuildPacket(p.Addr, p.Ch, p.Cmd, null, Err);
             if (p.Cmd != (ushort)SwitchCmd.ViChannelAll)
                 return Protocol.BuildPacket(p.Addr, p.Ch, p.Cmd);
             if (p.Data.Length > 0)

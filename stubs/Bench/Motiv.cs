@@ -45,6 +45,9 @@ namespace Bench
         /// <summary>What the last "save" wrote to EEPROM (a copy of <see cref="Coefficients"/>).</summary>
         public IDictionary<string, string> Saved { get; private set; } = new Dictionary<string, string>();
 
+        /// <summary>A line starting with this is answered "ERR refused" (a device fault; null: none).</summary>
+        public volatile string Refuse;
+
         public Motiv(Wiring wiring, int port) : base(port)
         {
             this.wiring = wiring;
@@ -67,6 +70,7 @@ namespace Bench
                 lock (sync)
                 {
                     if (t.Length == 0) throw new FormatException("empty line");
+                    if (Refuse != null && line.StartsWith(Refuse)) throw new FormatException("refused");
                     string word = t[0].ToUpperInvariant();
                     Match m = NplcWord.Match(word);
                     if (m.Success)

@@ -135,6 +135,70 @@ namespace SMU_Auto_Cailbration.Tests
         }
 
         [Fact]
+        public void OnACommaDecimalPcTheMetersAreSetAndReadWithADecimalPoint()
+        {
+            AppSettings s = ConfigManager.Instance.Settings;
+            AuxConfig aux = s.AuxSettings["1V"];
+            Shorten(aux);
+            Shorten(s.CalSettings["2V"]);
+            s.CalResults.Clear();
+
+            CultureInfo was = CultureInfo.CurrentCulture;
+            using (var h = new MainHarness())
+            {
+                // The clicks below carry this thread's culture to the window, as a PC set to German does.
+                CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+                aux.TargetDac1 = "0,5";   // as typed on that PC
+                aux.TargetDac2 = "-0,5";
+                try
+                {
+                    h.ConnectAll();
+                    AddToTree(h, "Source", "CV 2p", "2V");
+                    AddToTree(h, "Measure", "Aux Voltage", "1V");
+                    h.Ui(() =>
+                    {
+                        foreach (TreeNode test in Nodes(h.Control<ModernTreeView>("treeView1").Nodes).Where(n => n.Text == "Test").ToList()) test.Checked = false;
+                    });
+
+                    h.Click("StartButton");
+                    h.WaitFor(() => !h.Field<bool>("_calRunning"), 60, "the run to end");
+
+                    Near(Source(2), s.CalResults["CV_Source_2P|2V||"].Ratio, s.CalResults["CV_Source_2P|2V||"].Offset, "CV source 2V (3458A) on de-DE");
+                    Near(Measure(1), s.CalResults["CV_Measure_2P|1V|VAux|"].Ratio, s.CalResults["CV_Measure_2P|1V|VAux|"].Offset, "PD voltage 1V (2450) on de-DE");
+                }
+                finally
+                {
+                    CultureInfo.CurrentCulture = was;
+                    aux.TargetDac1 = "0.1";
+                    aux.TargetDac2 = "-0.1";
+                }
+            }
+        }
+
+        [Fact]
+        public void ASwitchErrorReplyMarksTheItemErrorAndItIsNotRun()
+        {
+            AppSettings s = ConfigManager.Instance.Settings;
+            Shorten(s.CalSettings["2V"]);
+            s.CalResults.Clear();
+
+            using (var h = new MainHarness())
+            {
+                h.ConnectAll();
+                h.Board.Err = (byte)ErrCode.CommandErr;   // the board refuses every relay command
+                AddToTree(h, "Source", "CV 2p", "2V");
+                var tree = h.Control<ModernTreeView>("treeView1");
+                h.Ui(() => Nodes(tree.Nodes).First(n => n.Text == "Test").Checked = false);
+
+                h.Click("StartButton");
+                h.WaitFor(() => !h.Field<bool>("_calRunning"), 60, "the run to end");
+
+                Assert.Equal(ModernTreeView.NodeRunStatus.Error, h.Ui(() => tree.GetNodeStatus(Nodes(tree.Nodes).First(n => n.Text == "Calibration"))));
+                Assert.False(s.CalResults.ContainsKey("CV_Source_2P|2V||"));
+            }
+        }
+
+        [Fact]
         public void TwoPointFitWithAZeroDenominatorIsAnError()
         {
             using (var h = new MainHarness())

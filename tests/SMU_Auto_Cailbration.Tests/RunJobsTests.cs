@@ -138,6 +138,39 @@ namespace SMU_Auto_Cailbration.Tests
         }
 
         [Fact]
+        public void AReadFailureInAnAuxTestTurnsThe2450OffBeforeTheNextItem()
+        {
+            using (var h = new MainHarness())
+            {
+                h.ConnectAll();
+                h.Settings.TestSettings["Measure::Aux Voltage::1V"] = new TestConfig { StableDelay = "10", PointCount = 2 };
+                Plan(h, Key2V, "5000");
+                h.Ui(() =>
+                {
+                    h.Control<CheckBox>("EditCheckBox").Checked = true;
+                    h.Control<ComboBox>("comboBox1").SelectedItem = "Measure";
+                    h.Control<ComboBox>("comboBox2").SelectedItem = "Aux Voltage";
+                    h.Control<ComboBox>("comboBox3").SelectedItem = "1V";
+                });
+                h.Click("TreeViewAdd");
+                AddTestLeaves(h, "2V");
+                h.Motiv.Refuse = h.Settings.UseMeasCommands ? ":MEAS:PD?" : ":READ:PD?";   // the MOTiV fails the PD read
+
+                Start(h);
+                var tree = h.Control<ModernTreeView>("treeView1");
+                TreeNode auxTest = h.Ui(() => tree.Nodes.Cast<TreeNode>().First(n => n.Text == "ALL").Nodes.Cast<TreeNode>().First(n => n.Text == "Measure")
+                    .Nodes[0].Nodes[0].Nodes.Cast<TreeNode>().First(n => n.Text == "Test"));
+                h.WaitFor(() => tree.GetNodeStatus(auxTest) == ModernTreeView.NodeRunStatus.Error, 20, "the aux test to fail");
+                // The run goes on with the next item, and the 2450 no longer sources.
+                Assert.True(h.Field<bool>("_calRunning"));
+                lock (h.Wiring.Sync) Assert.Equal(0, h.Wiring.SmuLevel);
+
+                h.Click("StopButton");
+                WaitRunEnd(h, 5);
+            }
+        }
+
+        [Fact]
         public void DoubleClickOnAnotherRangeDuringARunShowsItsRows()
         {
             using (var h = new MainHarness())

@@ -1,5 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Threading.Tasks;
 using Bench;
 using SMU_Auto_Cailbration.Switching;
@@ -44,6 +46,19 @@ namespace SMU_Auto_Cailbration.Tests
         [Fact]
         public async Task MoveWorksAfterDisconnectAndReconnect()
         {
+            // A refused connect leaves the sender able to try again once the board is up.
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            var tx = new TcpSender("127.0.0.1", port);
+            Assert.ThrowsAny<SocketException>(() => tx.Connect());
+            using (var board = new Board(port))
+            {
+                board.Start();
+                tx.Connect().Close();
+            }
+
             var session = new ConnectionSession();
             var sw = new SwitchController(session);
             int downs = 0;
@@ -69,6 +84,30 @@ namespace SMU_Auto_Cailbration.Tests
                 session.Disconnect();
                 Assert.Equal(Protocol.ChannelBitmap(Plan), board.Bitmap);
             }
+        }
+
+        [Fact]
+        public async Task AnAlarmAheadOfTheReplyIsNotTakenForIt()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var session = new ConnectionSession();
+            session.Connect("127.0.0.1", ((IPEndPoint)listener.LocalEndpoint).Port);
+            using (var board = listener.AcceptTcpClient())
+            {
+                var reply = session.SendAndReceiveAsync(Cmd.GetViChannelAll(0, 0), 0, 0);
+                var parser = new StreamParser();
+                var buf = new byte[256];
+                while (parser.Feed(buf, board.GetStream().Read(buf, 0, buf.Length)).Count == 0) { }
+                foreach (ushort cmd in new[] { (ushort)SwitchCmd.Alarm, (ushort)SwitchCmd.ViChannelAll })
+                {
+                    var frame = Protocol.BuildFrame(0, 0, new[] { Protocol.BuildPacket(0, 0, cmd, new byte[] { 1 }) }, 0);
+                    board.GetStream().Write(frame, 0, frame.Length);
+                }
+                Assert.Equal((ushort)SwitchCmd.ViChannelAll, Assert.Single((await reply).Packets).Cmd);
+            }
+            session.Disconnect();
+            listener.Stop();
         }
     }
 }

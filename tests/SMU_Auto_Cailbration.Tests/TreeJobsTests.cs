@@ -71,6 +71,7 @@ namespace SMU_Auto_Cailbration.Tests
             using (var h = new MainHarness())
             {
                 ConnectMotiv(h);
+                h.Motiv.Refuse = "save";   // the EEPROM save fails on the device
                 h.Form.BeginInvoke(new Action(() => h.Click("SelectInitButton")));
                 h.WaitFor(() => Application.OpenForms.OfType<InitSelectForm>().Any(), 10, "the Init selection");
                 h.Ui(() =>
@@ -79,9 +80,11 @@ namespace SMU_Auto_Cailbration.Tests
                     var tree = All(form).OfType<TreeView>().Single();
                     Find(tree.Nodes, "Source", "Voltage 2Probe", "2V").Checked = true;
                     Find(tree.Nodes, "Measure", "Current", "200pA", "Minus").Checked = true;
+                    All(form).OfType<CheckBox>().Single().Checked = true;   // EEPROM
                     All(form).OfType<Button>().Single(b => b.Name == "btnRun").PerformClick();
                 });
                 h.WaitFor(() => h.Messages.Any(m => m.StartsWith("선택 Init 완료")), 10, "selective init done");
+                Assert.Contains("선택 Init 완료.\n전송 2건 / 생략 0건 / 실패 1건", h.Messages);
                 Assert.Equal(new[] { "calcvamp2 2", "calimin 1" }, h.Motiv.Coefficients.Keys.OrderBy(k => k));
                 Assert.All(h.Motiv.Coefficients.Values, v => Assert.Equal(new[] { 1.0, 0.0 }, v.Split(' ').Select(x => double.Parse(x, CultureInfo.InvariantCulture))));
             }
