@@ -151,9 +151,6 @@ namespace SMU_Auto_Cailbration
                     {
                         _measPathBad = true;
                         Console.WriteLine($"[재연결] {item.DisplayName}: Test 포인트 {i + 1} 총불일치(ref={reference:G4} vs {motiv:G4}) → 스위치 재이동 후 재확인");
-                        // The auxiliary source output is switched off on this early exit too, so it is
-                        // never left driving after an abort.
-                        if (isAux) await gpib.WriteGpibAuxAsync(":OUTP OFF");
                         // A gross mismatch aborts the test early and returns the running result,
                         // leaving tc.Results and OverallResult untouched; the caller is expected to
                         // reconnect and recheck.
@@ -185,7 +182,7 @@ namespace SMU_Auto_Cailbration
             finally
             {
                 // The auxiliary source output is always turned off after the point loop, also
-                // when a read throws or the run is cancelled.
+                // on the early gross-mismatch exit, when a read throws or the run is cancelled.
                 if (isAux) await gpib.WriteGpibAuxAsync(":OUTP OFF");
             }
 
