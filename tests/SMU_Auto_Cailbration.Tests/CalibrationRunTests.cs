@@ -45,17 +45,11 @@ namespace SMU_Auto_Cailbration.Tests
             }
         }
 
-        private static void AddToTree(MainHarness h, string group, string category, string range)
+        // Leaves only the Calibration leaves checked.
+        private static void UncheckTests(MainHarness h) => h.Ui(() =>
         {
-            h.Ui(() =>
-            {
-                h.Control<CheckBox>("EditCheckBox").Checked = true;
-                h.Control<ComboBox>("comboBox1").SelectedItem = group;
-                h.Control<ComboBox>("comboBox2").SelectedItem = category;
-                h.Control<ComboBox>("comboBox3").SelectedItem = range;
-            });
-            h.Click("TreeViewAdd");
-        }
+            foreach (TreeNode test in Nodes(h.Control<ModernTreeView>("treeView1").Nodes).Where(n => n.Text == "Test").ToList()) test.Checked = false;
+        });
 
         private static IEnumerable<TreeNode> Nodes(TreeNodeCollection nodes) =>
             nodes.Cast<TreeNode>().SelectMany(n => new[] { n }.Concat(Nodes(n.Nodes)));
@@ -73,14 +67,14 @@ namespace SMU_Auto_Cailbration.Tests
             using (var h = new MainHarness())
             {
                 h.ConnectAll();
-                AddToTree(h, "Source", "CV 2p", "2V");
-                AddToTree(h, "Measure", "CC", "2nA");
-                AddToTree(h, "Measure", "Aux Voltage", "1V");
-                AddToTree(h, "Limit", "CC High Limit", "2V");
+                h.AddToTree("Source", "CV 2p", "2V");
+                h.AddToTree("Measure", "CC", "2nA");
+                h.AddToTree("Measure", "Aux Voltage", "1V");
+                h.AddToTree("Limit", "CC High Limit", "2V");
                 var tree = h.Control<ModernTreeView>("treeView1");
+                UncheckTests(h);
                 h.Ui(() =>
                 {
-                    foreach (TreeNode test in Nodes(tree.Nodes).Where(n => n.Text == "Test").ToList()) test.Checked = false;
                     h.Control<CheckBox>("WriteCalCheckBox").Checked = true;
                     h.Control<CheckBox>("EEPROMCheckBox").Checked = true;
                 });
@@ -123,8 +117,8 @@ namespace SMU_Auto_Cailbration.Tests
             {
                 s.Device = "keithley 2000";
                 h.ConnectAll();
-                AddToTree(h, "Source", "CV 2p", "2V");
-                h.Ui(() => Nodes(h.Control<ModernTreeView>("treeView1").Nodes).First(n => n.Text == "Test").Checked = false);
+                h.AddToTree("Source", "CV 2p", "2V");
+                UncheckTests(h);
 
                 h.Click("StartButton");
                 h.WaitFor(() => !h.Field<bool>("_calRunning"), 60, "the run to end");
@@ -144,6 +138,7 @@ namespace SMU_Auto_Cailbration.Tests
             s.CalResults.Clear();
 
             CultureInfo was = CultureInfo.CurrentCulture;
+            string target1 = aux.TargetDac1, target2 = aux.TargetDac2;
             using (var h = new MainHarness())
             {
                 // The clicks below carry this thread's culture to the window, as a PC set to German does.
@@ -153,12 +148,9 @@ namespace SMU_Auto_Cailbration.Tests
                 try
                 {
                     h.ConnectAll();
-                    AddToTree(h, "Source", "CV 2p", "2V");
-                    AddToTree(h, "Measure", "Aux Voltage", "1V");
-                    h.Ui(() =>
-                    {
-                        foreach (TreeNode test in Nodes(h.Control<ModernTreeView>("treeView1").Nodes).Where(n => n.Text == "Test").ToList()) test.Checked = false;
-                    });
+                    h.AddToTree("Source", "CV 2p", "2V");
+                    h.AddToTree("Measure", "Aux Voltage", "1V");
+                    UncheckTests(h);
 
                     h.Click("StartButton");
                     h.WaitFor(() => !h.Field<bool>("_calRunning"), 60, "the run to end");
@@ -169,8 +161,8 @@ namespace SMU_Auto_Cailbration.Tests
                 finally
                 {
                     CultureInfo.CurrentCulture = was;
-                    aux.TargetDac1 = "0.1";
-                    aux.TargetDac2 = "-0.1";
+                    aux.TargetDac1 = target1;
+                    aux.TargetDac2 = target2;
                 }
             }
         }
@@ -186,9 +178,9 @@ namespace SMU_Auto_Cailbration.Tests
             {
                 h.ConnectAll();
                 h.Board.Err = (byte)ErrCode.CommandErr;   // the board refuses every relay command
-                AddToTree(h, "Source", "CV 2p", "2V");
+                h.AddToTree("Source", "CV 2p", "2V");
                 var tree = h.Control<ModernTreeView>("treeView1");
-                h.Ui(() => Nodes(tree.Nodes).First(n => n.Text == "Test").Checked = false);
+                UncheckTests(h);
 
                 h.Click("StartButton");
                 h.WaitFor(() => !h.Field<bool>("_calRunning"), 60, "the run to end");

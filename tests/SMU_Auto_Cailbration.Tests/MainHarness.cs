@@ -129,6 +129,19 @@ namespace SMU_Auto_Cailbration.Tests
         public void Click(string name) => Ui(() => typeof(Control).GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance)
             .Invoke(Descendants(Form).First(c => c.Name == name), new object[] { EventArgs.Empty }));
 
+        /// <summary>Adds group / category / range to the tree as a user does in Edit mode (comboBox1/2/3, then Add).</summary>
+        public void AddToTree(string group, string category, string range)
+        {
+            Ui(() =>
+            {
+                Control<CheckBox>("EditCheckBox").Checked = true;
+                Control<ComboBox>("comboBox1").SelectedItem = group;
+                Control<ComboBox>("comboBox2").SelectedItem = category;
+                Control<ComboBox>("comboBox3").SelectedItem = range;
+            });
+            Click("TreeViewAdd");
+        }
+
         /// <summary>Waits until the condition, read on the UI thread, holds.</summary>
         public void WaitFor(Func<bool> condition, int seconds = 60, string what = null)
         {

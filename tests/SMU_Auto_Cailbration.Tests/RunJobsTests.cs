@@ -20,14 +20,7 @@ namespace SMU_Auto_Cailbration.Tests
         // Adds ranges to the tree as a user does in Edit mode, then checks only the Test leaves (tree menu "Test만 체크").
         private static void AddTestLeaves(MainHarness h, params string[] ranges)
         {
-            h.Ui(() => h.Control<CheckBox>("EditCheckBox").Checked = true);
-            foreach (string range in ranges)
-            {
-                h.Ui(() => h.Control<ComboBox>("comboBox1").SelectedItem = "Source");
-                h.Ui(() => h.Control<ComboBox>("comboBox2").SelectedItem = "CV 2p");
-                h.Ui(() => h.Control<ComboBox>("comboBox3").SelectedItem = range);
-                h.Click("TreeViewAdd");
-            }
+            foreach (string range in ranges) h.AddToTree("Source", "CV 2p", range);
             h.Call("CheckTestLeavesOnly");
         }
 
@@ -145,14 +138,7 @@ namespace SMU_Auto_Cailbration.Tests
                 h.ConnectAll();
                 h.Settings.TestSettings["Measure::Aux Voltage::1V"] = new TestConfig { StableDelay = "10", PointCount = 2 };
                 Plan(h, Key2V, "5000");
-                h.Ui(() =>
-                {
-                    h.Control<CheckBox>("EditCheckBox").Checked = true;
-                    h.Control<ComboBox>("comboBox1").SelectedItem = "Measure";
-                    h.Control<ComboBox>("comboBox2").SelectedItem = "Aux Voltage";
-                    h.Control<ComboBox>("comboBox3").SelectedItem = "1V";
-                });
-                h.Click("TreeViewAdd");
+                h.AddToTree("Measure", "Aux Voltage", "1V");
                 AddTestLeaves(h, "2V");
                 h.Motiv.Refuse = h.Settings.UseMeasCommands ? ":MEAS:PD?" : ":READ:PD?";   // the MOTiV fails the PD read
 
