@@ -225,10 +225,10 @@ namespace SMU_Auto_Cailbration
         {
             // Alpha = amount × strength × 255, e.g. 1 × 0.16 × 255 = 40. Zero or less skips the
             // fill; strengths above 1 are capped at 255.
-            int a = (int)(amount * maxStrength * 255f);
-            if (a <= 0) return;
-            if (a > 255) a = 255;
-            using (SolidBrush br = new SolidBrush(Color.FromArgb(a, color)))
+            int alpha = (int)(amount * maxStrength * 255f);
+            if (alpha <= 0) return;
+            if (alpha > 255) alpha = 255;
+            using (SolidBrush br = new SolidBrush(Color.FromArgb(alpha, color)))
             {
                 g.FillPath(br, path);
             }

@@ -178,6 +178,6 @@ namespace SMU_Auto_Cailbration.Switching
             if (h != null) h();
         }
 
-        private static void Raise(Action<bool, string> ev, bool a, string b) { if (ev != null) ev(a, b); }
+        private static void Raise(Action<bool, string> ev, bool connected, string message) { if (ev != null) ev(connected, message); }
     }
 }

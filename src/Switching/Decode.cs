@@ -29,7 +29,7 @@ namespace SMU_Auto_Cailbration.Switching
             // absent.
             if (data == null || data.Length < 37) return null;
 
-            var info = new BoardInfo
+            return new BoardInfo
             {
                 Model   = AsciiTrim(data, 0, 15),
                 Serial  = AsciiTrim(data, 15, 10),
@@ -43,7 +43,6 @@ namespace SMU_Auto_Cailbration.Switching
                 AdcCh    = data[36],
                 AuxAdcCh = data.Length > 37 ? data[37] : 0,
             };
-            return info;
         }
 
         /// <summary>

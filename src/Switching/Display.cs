@@ -71,8 +71,8 @@ namespace SMU_Auto_Cailbration.Switching
             {
                 switch (p.Cmd)
                 {
-                    case 0x0002:
-                    case 0x8002:
+                    case (ushort)CommonCmd.BoardInfo:
+                    case (ushort)ProductionCmd.BoardInfo:
                         var bi = Decode.BoardInfo(p.Data);
                         return bi != null
                             ? $"model={bi.Model} sn={bi.Serial} date={bi.Year:0000}-{bi.Month:00}-{bi.Day:00} " +
@@ -80,8 +80,8 @@ namespace SMU_Auto_Cailbration.Switching
                               $"DAC={bi.DacCh} ADC={bi.AdcCh} AUX={bi.AuxAdcCh}"
                             : "";
 
-                    case 0x0010:
-                    case 0x8010:
+                    case (ushort)CommonCmd.StatusRegister:
+                    case (ushort)ProductionCmd.StatusRegister:
                         var sr = Decode.StatusRegister(p.Data);
                         var flags = new System.Collections.Generic.List<string>();
                         foreach (var kv in sr) if (kv.Value) flags.Add(kv.Key);

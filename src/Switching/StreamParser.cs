@@ -95,13 +95,13 @@ namespace SMU_Auto_Cailbration.Switching
 
             // If the bare parse at position 0 needs more data it consumes nothing, which stops the
             // loop until the next Feed.
-            return (framePos == 0) ? ExtractIIFrame(buf, n, out consumed)
+            return (framePos == 0) ? ExtractWrapperFrame(buf, n, out consumed)
                  : (AcceptBareInner && buf[0] == 2) ? ExtractBareInner(buf, n, out consumed)
                  : null;
         }
 
         /// <summary>STX2 로 시작하는 Wrapper 프레임 한 개를 잘라냅니다.</summary>
-        private ParsedFrame ExtractIIFrame(byte[] buf, int n, out int consumed)
+        private ParsedFrame ExtractWrapperFrame(byte[] buf, int n, out int consumed)
         {
             consumed = 0;
             // Zero consumed here means wait for more bytes; the header must be complete before its
@@ -111,14 +111,14 @@ namespace SMU_Auto_Cailbration.Switching
             byte addr2   = buf[4];
             byte ch2     = buf[5];
             byte bypass  = buf[6];
-            int outerLen = (buf[7] << 8) | buf[8]; // InnerPacket 영역 길이
+            int innerLen = (buf[7] << 8) | buf[8]; // InnerPacket 영역 길이
 
-            int totalNeeded = FrameHeaderLen + outerLen + FrameTailLen;
+            int totalNeeded = FrameHeaderLen + innerLen + FrameTailLen;
             if (n < totalNeeded) return null;
 
-            byte gotCrc = buf[FrameHeaderLen + outerLen];
-            byte t1     = buf[FrameHeaderLen + outerLen + 1];
-            byte t2     = buf[FrameHeaderLen + outerLen + 2];
+            byte gotCrc = buf[FrameHeaderLen + innerLen];
+            byte t1     = buf[FrameHeaderLen + innerLen + 1];
+            byte t2     = buf[FrameHeaderLen + innerLen + 2];
 
             // 꼬리 마커(ETX2)가 맞지 않으면 잘못된 바이트에서 걸린 시작 마커로 봅니다.
             if (t1 != Protocol.ETX2[0] || t2 != Protocol.ETX2[1])
@@ -131,8 +131,8 @@ namespace SMU_Auto_Cailbration.Switching
 
             // The CRC is computed only over the inner area, and a mismatch is reported through
             // Crc2Ok instead of discarding the frame.
-            byte calcCrc = Protocol.CalcFrameCrc2(buf, 9, outerLen);
-            var packets = PacketParser.ParseStream(buf, 9, outerLen);
+            byte calcCrc = Protocol.CalcFrameCrc2(buf, FrameHeaderLen, innerLen);
+            var packets = PacketParser.ParseStream(buf, FrameHeaderLen, innerLen);
 
             byte[] raw = new byte[totalNeeded];
             Array.Copy(buf, 0, raw, 0, totalNeeded);

@@ -14,8 +14,8 @@ namespace SMU_Auto_Cailbration.Switching
         private readonly ConnectionSession _session;
 
         /// <summary>스위치 INNER 패킷의 송신처(ADDR/CH). 기본값 0x00</summary>
-        public byte Addr = 0x00;
-        public byte Ch = 0x00;
+        public byte Addr = Protocol.DefaultAddr;
+        public byte Ch = Protocol.DefaultCh;
 
         /// <summary>요청→응답 대기 시간(ms)</summary>
         public int TimeoutMs = 1000;
