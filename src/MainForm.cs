@@ -238,31 +238,31 @@ namespace SMU_Auto_Cailbration
             s.SetFreeze(s.RowCount, 0);
 
             int rows = 0;
-            foreach (TreeNode mode in treeView1.Nodes)
-                foreach (TreeNode measurement in mode.Nodes)
-                    foreach (TreeNode category in measurement.Nodes)
-                        foreach (TreeNode kind in category.Nodes)
-                            foreach (TreeNode testNode in kind.Nodes)
+            foreach (TreeNode rootNode in treeView1.Nodes)
+                foreach (TreeNode groupNode in rootNode.Nodes)
+                    foreach (TreeNode category in groupNode.Nodes)
+                        foreach (TreeNode rangeNode in category.Nodes)
+                            foreach (TreeNode testNode in rangeNode.Nodes)
                             {
-                                // Only 'Test' leaves under mode, measurement, category and kind
+                                // Only 'Test' leaves under the root, group, category and range nodes
                                 // are exported. The tree depth must stay at five levels for this
                                 // walk to find them.
                                 if (testNode.Text != "Test") continue;
                                 string cat = CategoryKey(category);
-                                string model2 = measurement.Text;
-                                string range = kind.Text;
+                                string group = groupNode.Text;
+                                string range = rangeNode.Text;
 
                                 TestConfig cfg;
                                 // Tests with no stored config or no results produce no rows at
                                 // all, including no summary row.
                                 if (settings.TestSettings == null ||
-                                    !settings.TestSettings.TryGetValue(TestKey(model2, cat, range), out cfg) ||
+                                    !settings.TestSettings.TryGetValue(TestKey(group, cat, range), out cfg) ||
                                     cfg == null || cfg.Results == null || cfg.Results.Count == 0)
                                     continue;   // 측정되지 않은 Test는 내보내지 않는다
 
-                                CalibrationItem item = GetItemForNode(model2, cat, range);
+                                CalibrationItem item = GetItemForNode(group, cat, range);
                                 string unit = item != null && item.UsesVoltageRange ? "V" : "A";
-                                string item2 = model2 + " " + CategoryDisplay(cat, model2);
+                                string itemLabel = group + " " + CategoryDisplay(cat, group);
 
                                 var results = cfg.Results;
                                 for (int i = 0; i < results.Count; i++)
@@ -273,7 +273,7 @@ namespace SMU_Auto_Cailbration
                                     string setV = cfg.Points != null && i < cfg.Points.Count
                                         ? cfg.Points[i] : "";
                                     s.AddDataRow(
-                                        item2, range, unit,
+                                        itemLabel, range, unit,
                                         Num(setV), Num(pr.Reference), Num(pr.Motiv),
                                         Num(pr.Error), Num(pr.Allowed),
                                         NumRound(ErrPctText(pr, item), 3),   // 오차(%)는 반올림 3자리로 출력
@@ -281,7 +281,7 @@ namespace SMU_Auto_Cailbration
                                 }
 
                                 // 항목(Test) 종합판정 — 포인트별 행이 아닌 종합 합불.
-                                s.AddDataRow(item2, range, unit, "", "", "", "", "", "종합",
+                                s.AddDataRow(itemLabel, range, unit, "", "", "", "", "", "종합",
                                     string.IsNullOrEmpty(cfg.OverallResult) ? "" : cfg.OverallResult);
                                 // Rows counts exported test items, not data rows. It only decides
                                 // whether the 'no results' note is written.
@@ -301,29 +301,29 @@ namespace SMU_Auto_Cailbration
             s.SetFreeze(s.RowCount, 0);
 
             int rows = 0;
-            foreach (TreeNode mode in treeView1.Nodes)
-                foreach (TreeNode measurement in mode.Nodes)
-                    foreach (TreeNode category in measurement.Nodes)
-                        foreach (TreeNode kind in category.Nodes)
-                            foreach (TreeNode leaf in kind.Nodes)
+            foreach (TreeNode rootNode in treeView1.Nodes)
+                foreach (TreeNode groupNode in rootNode.Nodes)
+                    foreach (TreeNode category in groupNode.Nodes)
+                        foreach (TreeNode rangeNode in category.Nodes)
+                            foreach (TreeNode leaf in rangeNode.Nodes)
                             {
                                 if (leaf.Text != "Calibration") continue;
                                 string cat = CategoryKey(category);
-                                string model = measurement.Text;
-                                string range = kind.Text;
+                                string group = groupNode.Text;
+                                string range = rangeNode.Text;
 
-                                CalibrationItem item = GetItemForNode(model, cat, range);
+                                CalibrationItem item = GetItemForNode(group, cat, range);
                                 if (item == null) continue;
                                 // Calibration items are exported only when CalResults holds their
                                 // key, meaning a calibration has actually run.
                                 if (settings.CalResults == null ||
                                     !settings.CalResults.ContainsKey(ResultKey(item))) continue;
                                 string unit = item.UsesVoltageRange ? "V" : "A";
-                                string item2 = model + " " + CategoryDisplay(cat, model);
+                                string itemLabel = group + " " + CategoryDisplay(cat, group);
 
                                 // CALIBRATION BOX 'Paste CAL Value'와 동일하게 기본 항목을 먼저,
                                 // Min/Plus 확장(옵션)이 켜진 경우엔 그 뒤에 '(Minus)'/'(Plus)'를 붙여 한 번 더 기록한다.
-                                s.AddDataRow(item2, range, unit,
+                                s.AddDataRow(itemLabel, range, unit,
                                     item.Dmm1, item.Dmm2, item.Smu1, item.Smu2,
                                     Math.Round(item.Ratio, 8), item.Offset, item.Status);
                                 rows++;
@@ -333,19 +333,19 @@ namespace SMU_Auto_Cailbration
                                 // Status.
                                 if (item.UsesPlusMinusExtension)
                                 {
-                                    s.AddDataRow(item2 + " (Minus)", range, unit,
+                                    s.AddDataRow(itemLabel + " (Minus)", range, unit,
                                         item.MinusDmm1, item.MinusDmm2, item.MinusSmu1, item.MinusSmu2,
                                         Math.Round(item.MinusRatio, 8), item.MinusOffset, item.Status);
-                                    s.AddDataRow(item2 + " (Plus)", range, unit,
+                                    s.AddDataRow(itemLabel + " (Plus)", range, unit,
                                         item.PlusDmm1, item.PlusDmm2, item.PlusSmu1, item.PlusSmu2,
                                         Math.Round(item.PlusRatio, 8), item.PlusOffset, item.Status);
                                     rows += 2;
                                     foreach (var lv in item.ExtraLevels)
                                     {
-                                        s.AddDataRow(item2 + string.Format(" (Minus{0})", lv.Level), range, unit,
+                                        s.AddDataRow(itemLabel + string.Format(" (Minus{0})", lv.Level), range, unit,
                                             lv.MinusDmm1, lv.MinusDmm2, lv.MinusSmu1, lv.MinusSmu2,
                                             Math.Round(lv.MinusRatio, 8), lv.MinusOffset, item.Status);
-                                        s.AddDataRow(item2 + string.Format(" (Plus{0})", lv.Level), range, unit,
+                                        s.AddDataRow(itemLabel + string.Format(" (Plus{0})", lv.Level), range, unit,
                                             lv.PlusDmm1, lv.PlusDmm2, lv.PlusSmu1, lv.PlusSmu2,
                                             Math.Round(lv.PlusRatio, 8), lv.PlusOffset, item.Status);
                                         rows += 2;
@@ -396,11 +396,11 @@ namespace SMU_Auto_Cailbration
             // allowance, not to the set value. Example: Reference 1.0, Motiv 1.0002, Allowed
             // 0.0005 gives 40.000.
             if (!string.IsNullOrEmpty(pr.ErrorPercent)) return pr.ErrorPercent;
-            double setV, meas, allowed;
-            if (double.TryParse(pr.Reference, out setV) &&
+            double reference, meas, allowed;
+            if (double.TryParse(pr.Reference, out reference) &&
                 double.TryParse(pr.Motiv, out meas) &&
                 double.TryParse(pr.Allowed, out allowed) && allowed != 0)
-                return (Math.Abs(meas - setV) / Math.Abs(allowed) * 100.0).ToString("F3");
+                return (Math.Abs(meas - reference) / Math.Abs(allowed) * 100.0).ToString("F3");
             return "";
         }
 
