@@ -314,12 +314,12 @@ namespace SMU_Auto_Cailbration
             await Setup2450SourceAsync(sourceVoltage, item);
             await PowerOnAfterSetupAsync(token);
 
-            string au = AuxUnit(item.AuxType);
-            string aun = sourceVoltage ? "V" : "A";
+            string func = AuxQuantity(item.AuxType);
+            string unit = sourceVoltage ? "V" : "A";
 
             // ── 1st point ──
             token.ThrowIfCancellationRequested();
-            SetRunStage($"SMU {au} Source 1 ({aun})");
+            SetRunStage($"SMU {func} Source 1 ({unit})");
             double t1;
             // A target that cannot be parsed sources 0 rather than stopping the run.
             double lvl1 = double.TryParse(item.TargetDac1, out t1) ? t1 : 0;
@@ -333,18 +333,18 @@ namespace SMU_Auto_Cailbration
                 await gpib.WriteGpibAuxAsync(":OUTP OFF");
                 return;
             }
-            SetRunStage($"SMU {au} Measure 1 ({aun})");
+            SetRunStage($"SMU {func} Measure 1 ({unit})");
             await MeasureAuxPointToItem(item, isFirst: true, item.AverageCount, item.SamplingDelay, title, token);
 
             // ── 2nd point ──
             token.ThrowIfCancellationRequested();
-            SetRunStage($"SMU {au} Source 2 ({aun})");
+            SetRunStage($"SMU {func} Source 2 ({unit})");
             double t2;
             double lvl2 = double.TryParse(item.TargetDac2, out t2) ? t2 : 0;
             await Set2450LevelAsync(sourceVoltage, lvl2);
             SetRunStage("Delay 2");
             await Task.Delay(item.SourceDelay2, token);
-            SetRunStage($"SMU {au} Measure 2 ({aun})");
+            SetRunStage($"SMU {func} Measure 2 ({unit})");
             await MeasureAuxPointToItem(item, isFirst: false, item.AverageCount, item.SamplingDelay, title, token);
 
             // The output is turned off before computing, so the instrument is not left sourcing
@@ -493,11 +493,11 @@ namespace SMU_Auto_Cailbration
             {
                 // 전압
                 case "10mV":  return 0.01;
-                case "100mV": return CcLimitCurrentLimit; // 0.1
+                case "100mV": return 0.1;
                 case "1V":    return 1.0;
                 // 전류
                 case "100uA": return 0.0001;
-                case "1mA":   return CvCurrentLimitFixed; // 0.001
+                case "1mA":   return 0.001;
                 case "10mA":  return 0.01;
                 // Any unlisted range name returns 0, which skips the range command.
                 default:      return 0;
@@ -624,7 +624,7 @@ namespace SMU_Auto_Cailbration
             else
             {
                 // SMU 없는 시트: target(DAC)를 y, DMM를 x로 2점
-                if (!double.TryParse(item.TargetDac1, out double x1) || !double.TryParse(item.TargetDac2, out double x2))
+                if (!double.TryParse(item.TargetDac1, out double t1) || !double.TryParse(item.TargetDac2, out double t2))
                 {
                     item.Status = "Error";
                     Console.WriteLine($"[ERROR] {item.DisplayName}: 목표값 파싱 실패");
@@ -637,8 +637,8 @@ namespace SMU_Auto_Cailbration
                     Console.WriteLine($"[ERROR] {item.DisplayName}: DMM 분모 0");
                     return;
                 }
-                ratio = (x1 - x2) / denom;
-                offset = x2 - ratio * item.Dmm2;
+                ratio = (t1 - t2) / denom;
+                offset = t2 - ratio * item.Dmm2;
             }
             item.Ratio = ratio;
             item.Offset = offset;

@@ -98,7 +98,7 @@ namespace SMU_Auto_Cailbration
                    item.Category == CalCategory.CC_Measure;
         }
 
-        /// <summary>항목 Tag로 범위 기반 Nplc (CalSettings의 ClibrationSetting 필드) 조회</summary>
+        /// <summary>항목 Tag로 범위 기반 Nplc (CalSettings의 RangeConfig 필드) 조회</summary>
         private string GetItemNplc(CalibrationItem item)
         {
             // "1" is the default NPLC whenever the item, its range settings, the prefix or the
@@ -566,9 +566,9 @@ namespace SMU_Auto_Cailbration
                                  ?? response.Trim();
 
                 if (this.InvokeRequired)
-                    this.Invoke(new Action(() => { CalDataTextBox.Text = calDate; }));
+                    this.Invoke(new Action(() => { CalDateTextBox.Text = calDate; }));
                 else
-                    CalDataTextBox.Text = calDate;
+                    CalDateTextBox.Text = calDate;
             }
             catch
             {
@@ -585,9 +585,9 @@ namespace SMU_Auto_Cailbration
             {
                 await command.SendCalCommandAsync("caldate " + today);
                 if (this.InvokeRequired)
-                    this.Invoke(new Action(() => { CalDataTextBox.Text = today; }));
+                    this.Invoke(new Action(() => { CalDateTextBox.Text = today; }));
                 else
-                    CalDataTextBox.Text = today;
+                    CalDateTextBox.Text = today;
                 Console.WriteLine($"[CALDATE] 교정일 저장: {today}");
             }
             catch (Exception ex)

@@ -82,11 +82,11 @@ namespace SMU_Auto_Cailbration
                 if (CustomTestMode)
                 {
                     // 커스텀 테스트 양끝값 표시
-                    ResolveCustomEndpoints(cfg, range, out double _cs, out double _ce);
-                    var vmCs = VmRow($"Test Start ({unit})", _cs.ToString("G6"), false);
+                    ResolveCustomEndpoints(cfg, range, out double customStart, out double customEnd);
+                    var vmCs = VmRow($"Test Start ({unit})", customStart.ToString("G6"), false);
                     vmCs.Back1 = Color.FromArgb(255, 250, 225);
                     vm.Add(vmCs);
-                    var vmCe = VmRow($"Test End ({unit})", _ce.ToString("G6"), false);
+                    var vmCe = VmRow($"Test End ({unit})", customEnd.ToString("G6"), false);
                     vmCe.Back1 = Color.FromArgb(255, 250, 225);
                     vm.Add(vmCe);
                 }
@@ -262,9 +262,9 @@ namespace SMU_Auto_Cailbration
                 if (CustomTestMode)
                 {
                     // 커스텀 테스트 양끝값 표시
-                    ResolveCustomEndpoints(cfg, range, out double _cs, out double _ce);
-                    var trCs = BuildTestRow(dgv, $"Test Start ({unit})", _cs.ToString("G6"), false, ++counter);
-                    var trCe = BuildTestRow(dgv, $"Test End ({unit})", _ce.ToString("G6"), false, ++counter);
+                    ResolveCustomEndpoints(cfg, range, out double customStart, out double customEnd);
+                    var trCs = BuildTestRow(dgv, $"Test Start ({unit})", customStart.ToString("G6"), false, ++counter);
+                    var trCe = BuildTestRow(dgv, $"Test End ({unit})", customEnd.ToString("G6"), false, ++counter);
                     trCs.Cells[1].Style.BackColor = Color.FromArgb(255, 250, 225);
                     trCe.Cells[1].Style.BackColor = Color.FromArgb(255, 250, 225);
                     rows.Add(trCs);
@@ -506,9 +506,9 @@ namespace SMU_Auto_Cailbration
             else if (label == SwitchResistorRowLabel)
             {
                 // 스위치 강제방전 저항 설정 저장
-                GroupAndCategoryOf(item.Category, out string _g, out string _c);
+                GroupAndCategoryOf(item.Category, out string group, out string categoryKey);
                 if (settings.SwitchResistors == null) settings.SwitchResistors = new Dictionary<string, string>();
-                settings.SwitchResistors[ResistorConfigKey(_g, _c, item.RangeName)] = val;
+                settings.SwitchResistors[ResistorConfigKey(group, categoryKey, item.RangeName)] = val;
             }
             else if (label == DmmAverageFilterRowLabel)
             {
@@ -527,17 +527,17 @@ namespace SMU_Auto_Cailbration
                 if (item.AuxType != null)
                 {
                     // AUX 행은 항목별 독립 편집
-                    string func = AuxUnit(item.AuxType);
+                    string func = AuxQuantity(item.AuxType);
                     // Any AuxType other than "VAux" is treated as a current type with unit A.
-                    string u = item.AuxType == "VAux" ? "V" : "A";
+                    string unit = item.AuxType == "VAux" ? "V" : "A";
 
-                    if (label == "SMU " + func + " Source 1 (" + u + ")")
+                    if (label == "SMU " + func + " Source 1 (" + unit + ")")
                     {
                         item.TargetDac1 = val;
                         SaveAuxTarget(item, nameof(item.TargetDac1), val);
                         return;
                     }
-                    if (label == "SMU " + func + " Source 2 (" + u + ")")
+                    if (label == "SMU " + func + " Source 2 (" + unit + ")")
                     {
                         item.TargetDac2 = val;
                         SaveAuxTarget(item, nameof(item.TargetDac2), val);

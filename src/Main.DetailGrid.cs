@@ -241,7 +241,7 @@ namespace SMU_Auto_Cailbration
 
             if (item.AuxType != null)
             {
-                string label = AuxUnit(item.AuxType);
+                string label = AuxQuantity(item.AuxType);
                 string senseUnit = item.AuxType == "VAux" ? "V" : "A";
 
                 AddItemRow2(dgv, "SMU " + label + " Source 1 (" + senseUnit + ")", item.TargetDac1, false, ref counter);

@@ -19,7 +19,7 @@ namespace SMU_Auto_Cailbration
     public partial class Main : Form
     {
         // 전체 Init: calinit 한 번으로 모든 Ratio/Offset을 identity로 되돌리고, 체크 시 EEPROM에 저장.
-        private async void button1_Click(object sender, EventArgs e)
+        private async void InitButton_Click(object sender, EventArgs e)
         {
             // Both init paths share these flags, so a click during a calibration run or another
             // init returns at once. Without this check, two command sequences could interleave on
@@ -193,7 +193,7 @@ namespace SMU_Auto_Cailbration
             if (part == "Base")
             {
                 // Base = identity 항목 write.
-                CalibrationItem id = new CalibrationItem
+                CalibrationItem identityItem = new CalibrationItem
                 {
                     RangeName = node.RangeName,
                     Category = node.Category,
@@ -201,7 +201,7 @@ namespace SMU_Auto_Cailbration
                     Ratio = 1,
                     Offset = 0
                 };
-                return BuildWriteCalCommand(id);
+                return BuildWriteCalCommand(identityItem);
             }
 
             // ±/Ref 부분노드 — UsesPlusMinusExtension 항목에만.
@@ -491,7 +491,7 @@ namespace SMU_Auto_Cailbration
 
         // ---- Low-current 측정 경로 (6517) --------------------------------------
         // 저전류 측정 항목이면 6517 필터/레인지/제로체크를 항목 설정대로 맞춘다.
-        private async Task ApplyLowCurrentNplcAsync(CalibrationItem item)
+        private async Task ApplyLowCurrentSetupAsync(CalibrationItem item)
         {
             // Only plain current-measuring items on low ranges reach the 6517 setup; items with an
             // AuxType and high-current ranges return here. SettleLowCurrentOrDelayAsync applies

@@ -77,7 +77,7 @@ namespace SMU_Auto_Cailbration
                 await Setup2450SourceAsync(item.AuxType == "VAux", item);
             }
 
-            await ApplyLowCurrentNplcAsync(item);
+            await ApplyLowCurrentSetupAsync(item);
             await ApplyMotivNplcAsync(item);
 
             bool limitTestOpp = !isAux && item.IsLimit && LimitTestOppositeMode;
@@ -107,7 +107,7 @@ namespace SMU_Auto_Cailbration
                     // Limit items always use the common stable delay; other items take a per-point
                     // delay when one parses, else fall back to it.
                     int ptDelay = item.IsLimit ? srcDelay
-                        : (i < tc.PointDelays.Count && int.TryParse(tc.PointDelays[i], out var pd)) ? pd : srcDelay;
+                        : (i < tc.PointDelays.Count && int.TryParse(tc.PointDelays[i], out var parsedDelay)) ? parsedDelay : srcDelay;
 
                     double reference, motiv;
 
@@ -407,8 +407,8 @@ namespace SMU_Auto_Cailbration
             // over 1000 ohm gives 1 V, doubled to 2 V, then capped.
             if (resIdx >= 1 && resIdx <= 15 && rangeVal > 0)
             {
-                double cal = rangeVal * ResistorOhms[resIdx];
-                double target = cal * 2.0;
+                double loadVoltage = rangeVal * ResistorOhms[resIdx];
+                double target = loadVoltage * 2.0;
                 return Math.Min(target, maxHardware);
             }
             return maxHardware;
@@ -538,7 +538,7 @@ namespace SMU_Auto_Cailbration
             }
             await ApplySourceLimitsAsync(item);
 
-            await ApplyLowCurrentNplcAsync(item);
+            await ApplyLowCurrentSetupAsync(item);
             await ApplyMotivNplcAsync(item);
 
             // Base coefficients are reset to 1 and 0 before measuring, so the readings are taken

@@ -83,17 +83,17 @@ namespace SMU_Auto_Cailbration
         // 극성 반전 또는 크기 비(3배 초과)로 경로 이상을 판정한다.
         private static bool IsPathGrossMismatch(double ext, double self, double floor)
         {
-            double a = Math.Abs(ext), b = Math.Abs(self);
+            double extMag = Math.Abs(ext), selfMag = Math.Abs(self);
             // When both readings are under the floor nothing can be concluded, so this is treated
             // as no mismatch and never triggers a retry.
-            if (a < floor && b < floor) return false; // 둘 다 바닥값 미만 — 판정 불가
+            if (extMag < floor && selfMag < floor) return false; // 둘 다 바닥값 미만 — 판정 불가
             // A sign flip only counts when both readings clear the floor, so noise around zero
             // cannot flip the verdict.
-            bool signFlip = (a > floor && b > floor) && (Math.Sign(ext) != Math.Sign(self));
+            bool signFlip = (extMag > floor && selfMag > floor) && (Math.Sign(ext) != Math.Sign(self));
             // Mismatch when the larger magnitude exceeds three times the smaller, with the smaller
             // lifted to the floor first. Example: floor 1e-7, ext 1e-3, self 2e-4 gives 1e-3 > 3 *
             // 2e-4 = 6e-4, so it counts as a mismatch.
-            bool wayOff = Math.Max(a, b) > 3.0 * Math.Max(Math.Min(a, b), floor);
+            bool wayOff = Math.Max(extMag, selfMag) > 3.0 * Math.Max(Math.Min(extMag, selfMag), floor);
             return signFlip || wayOff;
         }
 
@@ -266,11 +266,11 @@ namespace SMU_Auto_Cailbration
             try
             {
                 var envStart = await ReadSensorSafeAsync();
-                if (envStart.Item1)
+                if (envStart.ok)
                 {
                     envStartOk = true;
-                    startTemp = envStart.Item2;
-                    startHum = envStart.Item3;
+                    startTemp = envStart.temp;
+                    startHum = envStart.hum;
                     TemperatureTextBox.Text = startTemp.ToString("F1");
                     HumidityTextBox.Text = startHum.ToString("F1");
                     Console.WriteLine($"[ENV] 시작값 온도 {startTemp:F1}℃, 습도 {startHum:F1}%");
@@ -330,11 +330,11 @@ namespace SMU_Auto_Cailbration
                             RenderTestToGrid2(dataGridView2, testItem, group, category, range, BuildDetailTitle(group, category, range, true));
                         try
                         {
-                            bool ccRetry = ReconnectEligible(testItem);
+                            bool canRetry = ReconnectEligible(testItem);
                             // Eligible items get one extra attempt. The switches are moved again
                             // from cold each time, because the retry is meant to reseat the signal
                             // path.
-                            int maxTry = ccRetry ? 2 : 1;
+                            int maxTry = canRetry ? 2 : 1;
                             bool pass = false;
                             for (int attempt = 1; attempt <= maxTry; attempt++)
                             {
@@ -345,7 +345,7 @@ namespace SMU_Auto_Cailbration
                                 pass = await RunTestItem(testItem, group, category, range, token);
                                 // Stops after a clean attempt. After the last attempt a remaining
                                 // bad path is only logged; pass still decides the node colour.
-                                if (!ccRetry || !_measPathBad) break;
+                                if (!canRetry || !_measPathBad) break;
                                 if (attempt < maxTry)
                                     Console.WriteLine($"[재연결] {title}: 전류 미검출 → 전체 재설정 후 재측정 (재시도 {attempt}/{maxTry - 1})");
                                 else
@@ -401,15 +401,15 @@ namespace SMU_Auto_Cailbration
                     if (_followRunning) RenderItemToGrid2(dataGridView2, item, title, true);
                     try
                     {
-                        bool ccRetry = ReconnectEligible(item);
-                        int maxTry = ccRetry ? 2 : 1;
+                        bool canRetry = ReconnectEligible(item);
+                        int maxTry = canRetry ? 2 : 1;
                         for (int attempt = 1; attempt <= maxTry; attempt++)
                         {
                             _measPathBad = false;
                             await MoveSwitchesColdAsync(group, category, range, token);
                             if (item.AuxType != null) await RunAuxItemToDgv2(item, title, token);
                             else await RunItemToDgv2(item, title, token);
-                            if (!ccRetry || !_measPathBad) break;
+                            if (!canRetry || !_measPathBad) break;
                             if (attempt < maxTry)
                                 Console.WriteLine($"[재연결] {title}: 전류 미검출 → 전체 재설정 후 재측정 (재시도 {attempt}/{maxTry - 1})");
                             else
@@ -467,10 +467,10 @@ namespace SMU_Auto_Cailbration
                     var envEnd = await ReadSensorSafeAsync();
                     // Temperature and humidity are averaged only when both the start and end
                     // readings succeeded. Otherwise the earlier environment values are kept.
-                    if (envStartOk && envEnd.Item1)
+                    if (envStartOk && envEnd.ok)
                     {
-                        _envTemperature = (startTemp + envEnd.Item2) / 2.0;
-                        _envHumidity = (startHum + envEnd.Item3) / 2.0;
+                        _envTemperature = (startTemp + envEnd.temp) / 2.0;
+                        _envHumidity = (startHum + envEnd.hum) / 2.0;
                         _hasEnvReading = true;
                         TemperatureTextBox.Text = _envTemperature.ToString("F1");
                         HumidityTextBox.Text = _envHumidity.ToString("F1");
@@ -812,8 +812,7 @@ namespace SMU_Auto_Cailbration
 
         int ParseIntCell(int row, int fallback)
         {
-            string t = GetCellText(row);
-            return int.TryParse(t, out int v) ? v : fallback;
+            return int.TryParse(GetCellText(row), out int v) ? v : fallback;
         }
 
         void SetCellText(int row, string text)

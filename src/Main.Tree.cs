@@ -103,18 +103,18 @@ namespace SMU_Auto_Cailbration
             comboBox1.DropDownStyle = ComboBoxStyle.DropDownList;
             comboBox2.DropDownStyle = ComboBoxStyle.DropDownList;
             comboBox3.DropDownStyle = ComboBoxStyle.DropDownList;
-            ((ComboBox)comboBox1).SelectedIndexChanged += comboBox1_SelectedIndexChanged;
-            ((ComboBox)comboBox2).SelectedIndexChanged += comboBox2_SelectedIndexChanged;
-            ((Control)TreeViewAdd).Click += TreeViewAdd_Click;
-            ((Control)TreeViewDelete).Click += TreeViewDelete_Click;
+            comboBox1.SelectedIndexChanged += comboBox1_SelectedIndexChanged;
+            comboBox2.SelectedIndexChanged += comboBox2_SelectedIndexChanged;
+            TreeViewAdd.Click += TreeViewAdd_Click;
+            TreeViewDelete.Click += TreeViewDelete_Click;
             treeView1.AfterCheck += treeView1_AfterCheck;
             treeView1.AfterSelect += treeView1_AfterSelect;
             treeView1.NodeDoubleActivated += treeView1_NodeDoubleActivated;
             EditCheckBox.CheckedChanged += EditCheckBox_CheckedChanged;
 
-            ((ComboBox)comboBox1).Items.Clear();
-            ((ComboBox)comboBox1).Items.AddRange(Combo1Items);
-            ((ListControl)comboBox1).SelectedIndex = 0;
+            comboBox1.Items.Clear();
+            comboBox1.Items.AddRange(Combo1Items);
+            comboBox1.SelectedIndex = 0;
         }
 
         /// <summary>
@@ -306,17 +306,17 @@ namespace SMU_Auto_Cailbration
                 foreach (string group in new[] { "Source", "Measure", "Limit" })
                 {
                     var groupNode = new TreeNode(group);
-                    foreach (string catDisplay in CategoriesForGroup(group))
+                    foreach (string categoryKey in CategoriesForGroup(group))
                     {
-                        string[] ranges = GetRangesForCombo2(catDisplay);
+                        string[] ranges = GetRangesForCombo2(categoryKey);
                         // Categories with no ranges get no node. A group left with no categories
                         // is dropped at the add below.
                         if (ranges.Length == 0) continue;
-                        var catNode = new TreeNode(CategoryDisplay(catDisplay, group)) { Tag = catDisplay };
+                        var catNode = new TreeNode(CategoryDisplay(categoryKey, group)) { Tag = categoryKey };
                         foreach (string rangeName in ranges)
                         {
                             var rangeNode = new TreeNode(rangeName) { Tag = rangeName };
-                            if (IsPlusMinusExtensionNode(group, catDisplay, rangeName))
+                            if (IsPlusMinusExtensionNode(group, categoryKey, rangeName))
                             {
                                 // The Base leaf shows the range name itself. Its Tag, "Base", is
                                 // what selection keys use.
@@ -479,23 +479,23 @@ namespace SMU_Auto_Cailbration
 
         private void AddWholeGroup(string group)
         {
-            foreach (string catDisplay in CategoriesForGroup(group))
+            foreach (string categoryKey in CategoriesForGroup(group))
             {
-                var ranges = GetRangesForCombo2(catDisplay);
+                var ranges = GetRangesForCombo2(categoryKey);
                 foreach (string r in ranges)
-                    AddTreePath(group, catDisplay, r);
+                    AddTreePath(group, categoryKey, r);
             }
         }
 
         private void TreeViewAdd_Click(object sender, EventArgs e)
         {
-            string combo1 = ((ComboBox)comboBox1).SelectedItem as string;   // Source/Measure/Limit/ALL
+            string group = comboBox1.SelectedItem as string;   // Source/Measure/Limit/ALL
 
             treeView1.BeginUpdate();
             try
             {
                 // ALL adds all three groups and ignores the category and range combos.
-                if (combo1 == "ALL")
+                if (group == "ALL")
                 {
                     AddWholeGroup("Source");
                     AddWholeGroup("Measure");
@@ -505,23 +505,23 @@ namespace SMU_Auto_Cailbration
                 {
                     // The combo shows display names, so they are turned back into keys before
                     // lookup.
-                    string catDisplay = Combo2Key(((ComboBox)comboBox2).SelectedItem as string);
-                    if (string.IsNullOrEmpty(catDisplay) || catDisplay == "ALL")
+                    string categoryKey = Combo2Key(comboBox2.SelectedItem as string);
+                    if (string.IsNullOrEmpty(categoryKey) || categoryKey == "ALL")
                     {
-                        AddWholeGroup(combo1);
+                        AddWholeGroup(group);
                     }
                     else
                     {
-                        string rangeSel = ((ComboBox)comboBox3).SelectedItem as string;
+                        string rangeSel = comboBox3.SelectedItem as string;
                         // An empty or "ALL" range adds every range of the category.
                         if (string.IsNullOrEmpty(rangeSel) || rangeSel == "ALL")
                         {
-                            foreach (string r in GetRangesForCombo2(catDisplay))
-                                AddTreePath(combo1, catDisplay, r);
+                            foreach (string r in GetRangesForCombo2(categoryKey))
+                                AddTreePath(group, categoryKey, r);
                         }
                         else
                         {
-                            AddTreePath(combo1, catDisplay, rangeSel);
+                            AddTreePath(group, categoryKey, rangeSel);
                         }
                     }
                 }
@@ -854,7 +854,7 @@ namespace SMU_Auto_Cailbration
         private int ParseConfigInt(RangeConfig config, string propName) =>
             int.TryParse(GetConfigStr(config, propName), out int value) ? value : 0;
 
-        private static string AuxUnit(string auxType) => auxType == "VAux" ? "Voltage" : "Current";
+        private static string AuxQuantity(string auxType) => auxType == "VAux" ? "Voltage" : "Current";
 
         private CalibrationItem MakeAuxItem(string range, CalCategory layoutCat, string auxType)
         {

@@ -38,10 +38,10 @@ namespace SMU_Auto_Cailbration
             LowCurrentNPLCCombox.SelectedIndexChanged += (s, e) => settings.NplcIndex_Current = LowCurrentNPLCCombox.SelectedIndex;
 
             // 보조 장비(가변 DMM) NPLC / GPIB 주소 (비연결이어도 설정 보존)
-            AUXNPLCTextBox.Items.Clear();
-            AUXNPLCTextBox.Items.AddRange(NplcValues);
-            AUXNPLCTextBox.SelectedIndex = ClampNplc(settings.NplcIndex_Aux);
-            AUXNPLCTextBox.SelectedIndexChanged += (s, e) => settings.NplcIndex_Aux = AUXNPLCTextBox.SelectedIndex;
+            AUXNPLCComboBox.Items.Clear();
+            AUXNPLCComboBox.Items.AddRange(NplcValues);
+            AUXNPLCComboBox.SelectedIndex = ClampNplc(settings.NplcIndex_Aux);
+            AUXNPLCComboBox.SelectedIndexChanged += (s, e) => settings.NplcIndex_Aux = AUXNPLCComboBox.SelectedIndex;
             AUXAddressTextBox.Text = settings.GpibAddress_Aux;
             AUXAddressTextBox.TextChanged += (s, e) => settings.GpibAddress_Aux = AUXAddressTextBox.Text;
 
@@ -328,9 +328,9 @@ namespace SMU_Auto_Cailbration
             => group + "|" + category + "|" + range;
 
         /// Combo2(카테고리) → 해당 레인지 배열
-        public static string[] GetRangesForCombo2(string combo2)
+        public static string[] GetRangesForCombo2(string categoryKey)
         {
-            switch (combo2)
+            switch (categoryKey)
             {
                 case "CV 2p":
                 case "CV 4p":
@@ -366,12 +366,12 @@ namespace SMU_Auto_Cailbration
         /// </summary>
         private static bool IsHighCurrent(string range)
         {
-            string segRange6517 = ConfigManager.Instance.Settings.Range6517;
+            string range6517 = ConfigManager.Instance.Settings.Range6517;
             // With no 6517B range set, every current range is low current.
-            if (segRange6517 == "None")
+            if (range6517 == "None")
                 return false; // 미설정 시 전부 저전류
 
-            int boundary = Array.IndexOf(CurrentRange, segRange6517);
+            int boundary = Array.IndexOf(CurrentRange, range6517);
             // If the saved 6517B boundary is not in CurrentRange, "10mA" is used as the boundary
             // instead.
             if (boundary < 0) boundary = Array.IndexOf(CurrentRange, "10mA");
@@ -650,40 +650,40 @@ namespace SMU_Auto_Cailbration
         public static Switching.SwitchFunc[] BuildManualSwitchPlan(
             bool isCc, bool fourProbe, ManualDmm dmm, int resistorIndex)
         {
-            var l = new List<Switching.SwitchFunc>();
+            var plan = new List<Switching.SwitchFunc>();
             // D2450 returns early with a fixed set of contacts. isCc, fourProbe and resistorIndex
             // are not used on this path.
             if (dmm == ManualDmm.D2450)
             {
                 // 가변 DMM: 저항/전용터미널 무관
-                l.Add(Switching.SwitchFunc.DMM_2450_COM);
-                l.Add(Switching.SwitchFunc.FL_V_COM);
-                l.Add(Switching.SwitchFunc.DMM_2450_LED);
-                l.Add(Switching.SwitchFunc.W4_LED);
-                return l.ToArray();
+                plan.Add(Switching.SwitchFunc.DMM_2450_COM);
+                plan.Add(Switching.SwitchFunc.FL_V_COM);
+                plan.Add(Switching.SwitchFunc.DMM_2450_LED);
+                plan.Add(Switching.SwitchFunc.W4_LED);
+                return plan.ToArray();
             }
             bool is6517 = dmm == ManualDmm.D6517;
             // CC picks its force terminal by DMM: CC_L goes with the 6517B and CC_H with the
             // 3458A.
-            if (isCc) l.Add(is6517 ? Switching.SwitchFunc.CC_L : Switching.SwitchFunc.CC_H);
-            else l.Add(Switching.SwitchFunc.FH_CV);
-            if (fourProbe) { l.Add(Switching.SwitchFunc.FL_V); l.Add(Switching.SwitchFunc.FL_V_COM); }
+            if (isCc) plan.Add(is6517 ? Switching.SwitchFunc.CC_L : Switching.SwitchFunc.CC_H);
+            else plan.Add(Switching.SwitchFunc.FH_CV);
+            if (fourProbe) { plan.Add(Switching.SwitchFunc.FL_V); plan.Add(Switching.SwitchFunc.FL_V_COM); }
             else
             {
                 // 2선식: DMM COM 접점
-                l.Add(is6517 ? Switching.SwitchFunc.DMM_6517_COM : Switching.SwitchFunc.DMM_3458_COM);
+                plan.Add(is6517 ? Switching.SwitchFunc.DMM_6517_COM : Switching.SwitchFunc.DMM_3458_COM);
             }
             // 저항 인덱스 1~15 → 배열 인덱스 0~14
             if (resistorIndex >= 1 && resistorIndex <= FhCcR.Length)
             {
-                l.Add(FhCcR[resistorIndex - 1]);
-                if (fourProbe) { l.Add(FhShR[resistorIndex - 1]); l.Add(FhSlR[resistorIndex - 1]); }
-                l.Add(RLed[resistorIndex - 1]);
+                plan.Add(FhCcR[resistorIndex - 1]);
+                if (fourProbe) { plan.Add(FhShR[resistorIndex - 1]); plan.Add(FhSlR[resistorIndex - 1]); }
+                plan.Add(RLed[resistorIndex - 1]);
             }
-            l.Add(isCc ? Switching.SwitchFunc.CC_LED : Switching.SwitchFunc.CV_LED);
-            l.Add(fourProbe ? Switching.SwitchFunc.W4_LED : Switching.SwitchFunc.W2_LED);
-            l.Add(is6517 ? Switching.SwitchFunc.DMM_6517_LED : Switching.SwitchFunc.DMM_3458_LED);
-            return l.ToArray();
+            plan.Add(isCc ? Switching.SwitchFunc.CC_LED : Switching.SwitchFunc.CV_LED);
+            plan.Add(fourProbe ? Switching.SwitchFunc.W4_LED : Switching.SwitchFunc.W2_LED);
+            plan.Add(is6517 ? Switching.SwitchFunc.DMM_6517_LED : Switching.SwitchFunc.DMM_3458_LED);
+            return plan.ToArray();
         }
 
         /// <summary>이 표준저항 플랜에 전용 추가 스위치 사이클이 필요한가</summary>

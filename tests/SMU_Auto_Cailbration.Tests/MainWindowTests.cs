@@ -29,7 +29,7 @@ namespace SMU_Auto_Cailbration.Tests
                 h.ConnectAll();
                 h.WaitFor(() => h.Control<TextBox>("USBIDSerialTextBox").Text != "", 10, "identity");
                 Assert.Equal(new[] { "MT0001", "250101", "00:11:22:33:44:55", "1234", "0001" },
-                    new[] { "SerialNumberTextBox", "CalDataTextBox", "MACAddressTextBox", "USBIDPIDTextBox", "USBIDSerialTextBox" }
+                    new[] { "SerialNumberTextBox", "CalDateTextBox", "MACAddressTextBox", "USBIDPIDTextBox", "USBIDSerialTextBox" }
                         .Select(n => h.Control<TextBox>(n).Text));
                 Assert.Contains("525", h.Control<TextBox>("ModelNameTextBox").Text);
 
