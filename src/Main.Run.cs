@@ -97,11 +97,11 @@ namespace SMU_Auto_Cailbration
             return signFlip || wayOff;
         }
 
-        // 경로 바닥값 = 측정 범위의 1% (전류 최소 1e-7, 전압 최소 CvCurrentLimitFixed)
+        // 경로 바닥값 = 측정 범위의 1% (전류 최소 1e-7, 전압 최소 1e-3)
         double PathFloorFor(CalibrationItem item)
         {
             double range = RangeMagnitude(item.RangeName);
-            double minFloor = item.MeasuresCurrent ? 1e-7 : CvCurrentLimitFixed;
+            double minFloor = item.MeasuresCurrent ? 1e-7 : 1e-3;
             // One percent of the range, but never below the minimum floor. Example: a 1e-3 A range
             // gives max(1e-5, 1e-7) = 1e-5. A range of zero or an unknown range falls back to the
             // minimum alone.
